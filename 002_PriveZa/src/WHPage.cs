@@ -1,0 +1,95 @@
+using System;
+using DataDynamics.ActiveReports.Document;
+using DataDynamics.ActiveReports.Toolbar;
+using DataDynamics.ActiveReports.Interop;
+using System.Drawing.Imaging;
+using System.Drawing.Printing;
+using System.IO;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+
+namespace PriveZa
+{
+    [ComVisibleAttribute(false)]
+	public class WHPage : Page
+	{
+		protected Metafile m_meta;
+
+		internal static float s_width;
+		internal static float s_height;
+
+		internal static float s_margTop;
+		internal static float s_margLeft;
+		internal static float s_margBottom;
+		internal static float s_margRight;
+		internal static bool s_landscape;
+
+		public WHPage(object m_obj, Object m_obj2) : base ()
+		{
+			try
+			{
+				base.Units = Units.Mm;
+				base.Height = s_height;
+				base.Width = s_width;
+				base.Margins.Top = s_margTop;
+				base.Margins.Left = s_margLeft;
+				base.Margins.Right = s_margRight;
+				base.Margins.Bottom = s_margBottom;
+				base.Orientation = s_landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
+				if(m_obj != null)
+				{
+					float px = base.Width - Margins.Left - Margins.Right;
+						// The mutex is released only on the normal path; an exception between here
+						// and the release jumps to the catch and leaves it held.
+						ODTransExt.s_mutex.WaitOne();
+					    Metafile meta = null;
+
+						// A byte array is read as serialized metafile data, and a nonzero int as a
+						// metafile handle; any other type, or zero, draws nothing.
+						if(m_obj.GetType().Equals(typeof(byte[])))
+						{
+							meta = new Metafile(new MemoryStream((byte[])m_obj));
+
+						}else if (m_obj.GetType().Equals(typeof(int)) && ((int)m_obj) != 0)
+						{
+							meta = new Metafile(new IntPtr((int)m_obj), false);
+						}
+
+					if(meta != null)
+					{
+						// The first image fills the whole printable area: page size minus all four
+						// margins.
+						base.DrawImage(meta, Margins.Left, Margins.Top, px, base.Height - Margins.Top - Margins.Bottom);
+
+						if(m_obj2 != null)
+						{
+							meta = null;
+							if(m_obj2.GetType().Equals(typeof(byte[])))
+							{
+								meta = new Metafile(new MemoryStream((byte[])m_obj2));
+							}else if(m_obj2.GetType().Equals(typeof(int)) && ((int)m_obj2) != 0)
+							{
+								meta = new Metafile(new IntPtr((int)m_obj2), false);
+							}
+							if(meta != null)
+							{
+								// The second image starts half a printable width to the right but
+								// keeps the full width px, so it runs past the right margin.
+								base.DrawImage(meta, Margins.Left + px/2, Margins.Top, px, base.Height - Margins.Top - Margins.Bottom);
+							}
+						}
+					}
+						ODTransExt.s_mutex.ReleaseMutex();
+				}
+
+			}
+			catch(System.Exception e)
+			{
+				Console.WriteLine(e.Message);
+
+			}
+
+		}
+
+	}
+}

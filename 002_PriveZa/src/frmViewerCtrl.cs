@@ -1,0 +1,617 @@
+using WHOknaAutomation;
+using System;
+using System.Drawing;
+using System.Collections;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.IO;
+using DataDynamics.ActiveReports.Interop;
+using System.Drawing.Printing;
+using DataDynamics.ActiveReports.Document;
+using System.Resources;
+using System.Globalization;
+using System.Threading;
+using System.Configuration;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace PriveZa
+{
+    [ComVisibleAttribute(false)]
+	public class frmViewerCtrl : System.Windows.Forms.UserControl
+	{
+		/// <summary>
+		/// Tool indexes and ids; the 333 and higher ids are the custom buttons handled in
+		/// viewer1_ToolClick.
+		/// </summary>
+		private const int btnTOC = 0;
+		private const int btnPrint = 2;
+		private const int btnIdExportHtml = 333;
+		private const int btnIdExportPdf = 334;
+		private const int btnIdExportXls = 335;
+		private const int btnIdExportTxt = 336;
+		private const int btnIdExportMail = 337;
+		private const int btnIdZmienKolejnosc = 338;
+		private const int btnIdExportRtf = 339;
+		private const int btnIdPrint = 340;
+
+		internal int pagesCount;
+        internal IWHOknaPrintSupport m_doc; 
+        internal DataDynamics.ActiveReports.Viewer.Viewer viewer1;
+
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components;
+        private System.Windows.Forms.ImageList m_toolbar_images;
+        internal System.Threading.Thread m_reporting_thread;
+        private System.Windows.Forms.SaveFileDialog m_saveFileDialogHtml;
+        private System.Windows.Forms.SaveFileDialog m_saveFileDialogExcell;
+        private System.Windows.Forms.SaveFileDialog m_saveFileDialogTXT;
+        private System.Windows.Forms.SaveFileDialog m_saveFileDialogPdf;
+        private System.Windows.Forms.SaveFileDialog m_saveFileDialogRtf;
+
+		public bool m_modal;
+        private string m_doc_name;
+
+
+		public frmViewerCtrl()
+		{
+            Initialize(null);
+		}
+        public frmViewerCtrl(IWHOknaPrintSupport doc)
+        {
+            Initialize(doc);
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        protected override void Dispose( bool disposing )
+        {
+            if( disposing )
+            {
+                if (null != m_doc)
+                {
+                    m_doc = null;
+                }
+
+                if (null != viewer1)
+                {
+//FIXING PROBLEM IN ACTIVE REPORTS
+
+					DataDynamics.ActiveReports.Document.Document doc = viewer1.Document;
+
+					viewer1.Document = null;
+
+					if(null != doc)
+						doc.Dispose();
+
+					viewer1.Dispose();
+					viewer1 = null;
+				}
+                if (components != null) 
+                {
+                    components.Dispose();
+                }
+            }
+            base.Dispose( disposing );
+        }
+
+        internal void Initialize(IWHOknaPrintSupport doc)
+        {
+            m_modal = true;
+            m_doc = doc;
+            addPageDelegate = new AddPageDelegate(AddPageProc);
+
+            InitializeComponent();
+
+            DataDynamics.ActiveReports.Toolbar.Button btn;
+
+            //remove "print" button
+            btn = (DataDynamics.ActiveReports.Toolbar.Button)viewer1.Toolbar.Tools[btnPrint];
+            btn.Visible = false;
+
+            //add our own "print" button
+            DataDynamics.ActiveReports.Toolbar.Button btnOwnPrint = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwnPrint.ToolTip = btn.ToolTip;
+            btnOwnPrint.ImageIndex = btn.ImageIndex;
+            btnOwnPrint.ButtonStyle =  btn.ButtonStyle;
+            btnOwnPrint.Caption = btn.Caption;
+            btnOwnPrint.Id = btnIdPrint;
+            viewer1.Toolbar.Tools.Insert(viewer1.Toolbar.Tools.IndexOf(btn),  btnOwnPrint);
+
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(frmViewerCtrl));
+            DataDynamics.ActiveReports.Toolbar.Button t_h;
+            //add "save as html" button
+            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
+            t_h.ToolTip = resources.GetString("EksportujHTML");
+            // The new image's index is the list count taken before Add, so it points at the image
+            // appended on the next line.
+            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[0]);
+            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            t_h.Id = btnIdExportHtml;
+            viewer1.Toolbar.Tools.Add(t_h);
+            
+            //add "save as pdf" button
+            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
+            t_h.ToolTip = resources.GetString("EksportujPDF");
+            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[1]);
+            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            t_h.Id = btnIdExportPdf;
+            viewer1.Toolbar.Tools.Add(t_h);
+            
+            //add "save as xls" button
+            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
+            t_h.ToolTip = resources.GetString("EksportujXLS");
+            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[3]);
+            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            t_h.Id = btnIdExportXls;
+            viewer1.Toolbar.Tools.Add(t_h);
+            
+            //add "save as txt" button
+            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
+            t_h.ToolTip = resources.GetString("EksportujTXT");
+            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[4]);
+            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            t_h.Id = btnIdExportTxt;
+            viewer1.Toolbar.Tools.Add(t_h);
+            
+            //add "save as rtf" button
+            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
+            t_h.ToolTip = resources.GetString("EksportujRTF");
+            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[6]);
+            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            t_h.Id = btnIdExportRtf;
+            viewer1.Toolbar.Tools.Add(t_h);
+            
+            //add "send by mail" button
+            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
+            t_h.ToolTip = resources.GetString("Wyslijpoczta");
+            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[5]);
+            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            t_h.Id = btnIdExportMail;
+            viewer1.Toolbar.Tools.Add(t_h);
+            
+            //add "change page order" button
+            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
+            t_h.ToolTip = resources.GetString("Zmienkolejnosc");
+            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[2]);
+            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            t_h.Id = btnIdZmienKolejnosc;
+            viewer1.Toolbar.Tools.Add(t_h);
+        }
+
+        public void SetDocName(string doc_name)
+        {
+            // Chained assignment gives every save dialog and the mailed PDF the same base name.
+            m_saveFileDialogHtml.FileName = m_saveFileDialogExcell.FileName =
+            m_saveFileDialogTXT.FileName = 
+            m_saveFileDialogPdf.FileName = m_saveFileDialogRtf.FileName = 
+            m_doc_name = doc_name;
+        }
+
+        internal delegate void AddPageDelegate(frmViewer v, PagesCollection Pages, DataDynamics.ActiveReports.Document.Document print_doc);
+
+        internal AddPageDelegate addPageDelegate;
+
+        /// <summary>
+        /// Appends pages to the shown document under the shared lock and adds their number to the
+        /// viewer's page count.
+        /// </summary>
+        internal static void AddPageProc(frmViewer v, PagesCollection Pages, DataDynamics.ActiveReports.Document.Document print_doc)
+        {
+            lock (WHOkno.s_lock_helper)
+            {
+                lock (print_doc.Pages)
+                {
+                    int first_index = 0;
+                    // If the document's last page is already in Pages, the position after it is
+                    // computed as the first new page.
+                    if (print_doc.Pages.Count > 0 &&
+                                Pages.Contains(print_doc.Pages[print_doc.Pages.Count - 1]))
+                    {
+                        first_index = Pages.IndexOf(print_doc.Pages[print_doc.Pages.Count - 1]) + 1;
+                    }
+
+                    // This list starts empty and nothing adds to it, so the bookmark loop below
+                    // never runs.
+                    ArrayList arrSavedBookmarks = new ArrayList();
+                    print_doc.Pages.AddRange(Pages);
+
+                    if (v != null)
+                    {
+                        for (int ibk = 0; ibk < arrSavedBookmarks.Count; ibk++)
+                        {
+                            ArrayList pagebm = (ArrayList)arrSavedBookmarks[ibk];
+                            if (pagebm.Count > 0)
+                            {
+                                for (int z = 0; z < pagebm.Count; z++)
+                                {
+                                    print_doc.Bookmarks.Add((Bookmark)pagebm[z]);
+
+                                    print_doc.Pages[((Bookmark)pagebm[z]).PageNumber - 1].Bookmarks.Add((Bookmark)pagebm[z]);
+                                }
+                            }
+                        }
+                        arrSavedBookmarks.Clear();
+
+                        v.GetControl().pagesCount += Pages.Count;
+                    }
+                }
+            }
+        }
+
+		private void InitializeComponent()
+		{
+            this.components = new System.ComponentModel.Container();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmViewerCtrl));
+            viewer1 = new DataDynamics.ActiveReports.Viewer.Viewer();
+            this.m_toolbar_images = new System.Windows.Forms.ImageList(this.components);
+            this.m_saveFileDialogHtml = new System.Windows.Forms.SaveFileDialog();
+            this.m_saveFileDialogPdf = new System.Windows.Forms.SaveFileDialog();
+            this.m_saveFileDialogRtf = new System.Windows.Forms.SaveFileDialog();
+            this.m_saveFileDialogExcell = new System.Windows.Forms.SaveFileDialog();
+            this.m_saveFileDialogTXT = new System.Windows.Forms.SaveFileDialog();
+			AppSettingsReader appsettings = new AppSettingsReader();
+			try 
+			{
+				string initial_dir = (string)appsettings.GetValue("InitialFileDialogDir", typeof(string));
+				m_saveFileDialogHtml.InitialDirectory = initial_dir;
+				m_saveFileDialogPdf.InitialDirectory = initial_dir;
+				m_saveFileDialogRtf.InitialDirectory = initial_dir;
+				m_saveFileDialogExcell.InitialDirectory = initial_dir;
+				m_saveFileDialogTXT.InitialDirectory = initial_dir;
+			}
+			catch(Exception)
+			{
+			}
+
+
+			this.SuspendLayout();
+            // 
+            // viewer1
+            // 
+            this.viewer1.BackColor = System.Drawing.SystemColors.Control;
+            resources.ApplyResources(this.viewer1, "viewer1");
+
+			this.viewer1.Document = new DataDynamics.ActiveReports.Document.Document("ARNet Document");
+            this.viewer1.Name = "viewer1";
+			this.viewer1.ReportViewer.AllowSplitter = false;
+            this.viewer1.ReportViewer.BackColor = System.Drawing.SystemColors.Control;
+			this.viewer1.ReportViewer.CurrentPage = 0;
+			this.viewer1.ReportViewer.DisplayUnits = DataDynamics.ActiveReports.Viewer.DisplayUnits.Centimeter;
+			this.viewer1.ReportViewer.MultiplePageCols = 2;
+			this.viewer1.ReportViewer.MultiplePageRows = 1;
+			this.viewer1.ReportViewer.RepositionPage = true;
+			this.viewer1.ReportViewer.ViewType = DataDynamics.ActiveReports.Viewer.ViewType.Normal;
+			this.viewer1.TableOfContents.SelectedIndex = 1;
+			this.viewer1.TableOfContents.Text = "Lista raportów";
+			this.viewer1.TableOfContents.Visible = true;
+			this.viewer1.TableOfContents.Width = 180;
+			this.viewer1.TabTitleLength = 35;
+			this.viewer1.Toolbar.Font = new System.Drawing.Font("Arial", 7.2F);
+			this.viewer1.ToolClick += new DataDynamics.ActiveReports.Toolbar.ToolClickEventHandler(this.viewer1_ToolClick);
+            // 
+            // m_toolbar_images
+            // 
+            this.m_toolbar_images.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("m_toolbar_images.ImageStream")));
+            this.m_toolbar_images.TransparentColor = System.Drawing.Color.Aqua;
+            this.m_toolbar_images.Images.SetKeyName(0, "Html.bmp");
+            this.m_toolbar_images.Images.SetKeyName(1, "Pdf.bmp");
+            this.m_toolbar_images.Images.SetKeyName(2, "Kolejnos.bmp");
+            this.m_toolbar_images.Images.SetKeyName(3, "xls.bmp");
+            this.m_toolbar_images.Images.SetKeyName(4, "txt.bmp");
+            this.m_toolbar_images.Images.SetKeyName(5, "mail.bmp");
+            this.m_toolbar_images.Images.SetKeyName(6, "Rtf.bmp");
+            // 
+            // m_saveFileDialogHtml
+            // 
+            this.m_saveFileDialogHtml.DefaultExt = "htm";
+            // 
+            // m_saveFileDialogPdf
+            // 
+            this.m_saveFileDialogPdf.DefaultExt = "pdf";
+            this.m_saveFileDialogPdf.FileName = "raport";
+            // 
+            // m_saveFileDialogRtf
+            // 
+            this.m_saveFileDialogRtf.DefaultExt = "rtf";
+            this.m_saveFileDialogRtf.FileName = "raport";
+            // 
+            // m_saveFileDialogExcell
+            // 
+            this.m_saveFileDialogExcell.DefaultExt = "xls";
+            this.m_saveFileDialogExcell.FileName = "raport";
+            // 
+            // m_saveFileDialogTXT
+            // 
+            this.m_saveFileDialogTXT.DefaultExt = "txt";
+            this.m_saveFileDialogTXT.FileName = "raport";
+            // 
+            // frmViewerCtrl
+            // 
+            this.Controls.Add(this.viewer1);
+            this.Name = "frmViewerCtrl";
+            resources.ApplyResources(this, "$this");
+            this.Load += new System.EventHandler(this.frmViewer_Load);
+            
+            this.ResumeLayout(false);
+		}
+		
+        public void showDocument(Object doc)
+        {
+            try
+            {
+                viewer1.Document = (DataDynamics.ActiveReports.Document.Document)doc;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+
+        }
+
+        /// <summary>
+        /// Printing through the interop printer, used when AR.UseInteropPrint is true; pages are
+        /// drawn one by one in pixel units.
+        /// </summary>
+        private void Print2()
+        {
+            Page page = new Page();
+            SystemPrinter m_printer = new DataDynamics.ActiveReports.Interop.SystemPrinter();
+            m_printer.PrinterSettings.MinimumPage = 1;
+            m_printer.PrinterSettings.MaximumPage = viewer1.Document.Pages.Count;
+
+            if( m_printer.PrintDialog() == DialogResult.OK ) 
+            {
+                int start_page = 1, end_page = viewer1.Document.Pages.Count;
+                switch (m_printer.PrinterSettings.PrintRange)
+                {
+                    case PrintRange.SomePages:
+                        start_page = m_printer.PrinterSettings.FromPage;
+                        end_page = m_printer.PrinterSettings.ToPage;
+                        break;
+                    case PrintRange.CurrentPage:
+                        // CurrentPage is used as a 1-based page number here; the loop subtracts
+                        // one from start_page.
+                        start_page = end_page = viewer1.ReportViewer.CurrentPage;
+                        break;
+                }
+                m_printer.StartJob("GALMETRA Okna" + (m_doc_name != null ? " <" + m_doc_name + ">" : ""));
+
+                float width_adj = m_printer.PhysicalOffsetX / m_printer.Graphics.DpiX;
+                float height_adj = m_printer.PhysicalOffsetY / m_printer.Graphics.DpiY;
+
+                float max_page_width = page.Width;
+                for (int ipage = start_page - 1; ipage < end_page; ipage++)
+                {
+                    m_printer.StartPage();
+                    page = viewer1.Document.Pages[ipage];
+                    m_printer.Graphics.PageUnit = GraphicsUnit.Pixel;
+                    RectangleF clip = RectangleF.FromLTRB(0, 0, page.Width, page.Height);
+                    page.Draw(m_printer.Graphics, clip);
+
+                    m_printer.EndPage();
+                }
+                m_printer.EndJob();
+            }
+        }
+
+		private void viewer1_ToolClick(object sender, DataDynamics.ActiveReports.Toolbar.ToolClickEventArgs e)
+		{
+			// All toolbar actions run under the same lock as AddPageProc, so pages are not
+			// appended while they run.
+			lock (WHOkno.s_lock_helper)
+			{
+				switch (e.Tool.Id)
+				{
+					case btnIdPrint :
+						// Every action returns early while the reporting thread is alive, so
+						// output never comes from a half-built document.
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+						try
+						{
+							DataDynamics.ActiveReports.Viewer.Viewer v = (DataDynamics.ActiveReports.Viewer.Viewer)sender;
+							bool use_interop = false;
+							try
+							{
+								AppSettingsReader appsettings = new AppSettingsReader();
+								// A missing or unreadable setting leaves use_interop false, which
+								// selects the viewer's own print path.
+								use_interop = (bool) appsettings.GetValue("AR.UseInteropPrint", typeof(bool));
+							}
+							catch (Exception)
+							{
+							}
+
+							if(use_interop)
+							{
+								Print2();
+							}
+							else
+							{
+								v.Document.Printer.Reinitialize();
+								v.Document.Print(true, false, false);
+							}
+						}
+						catch (Exception ex)
+						{
+							MessageBox.Show(ex.Message);
+						}
+						break;
+					case btnIdExportHtml:
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+						if (m_saveFileDialogHtml.ShowDialog(this) != DialogResult.OK)
+						{
+							return;
+						}
+						DataDynamics.ActiveReports.Export.Html.HtmlExport exporthtml = new DataDynamics.ActiveReports.Export.Html.HtmlExport();
+						exporthtml.Export(viewer1.Document, m_saveFileDialogHtml.FileName);
+						break;
+					case btnIdExportPdf:
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+						if (m_saveFileDialogPdf.ShowDialog(this) != DialogResult.OK)
+						{
+							return;
+						}
+						DataDynamics.ActiveReports.Export.Pdf.PdfExport exportpdf = new DataDynamics.ActiveReports.Export.Pdf.PdfExport();
+						exportpdf.ImageResolution = 300;
+						exportpdf.Options.Application = "GALMETRA Okna";
+						exportpdf.ConvertMetaToPng = true;
+						exportpdf.ImageQuality = DataDynamics.ActiveReports.Export.Pdf.ImageQuality.Highest;
+						exportpdf.Version = DataDynamics.ActiveReports.Export.Pdf.PdfVersion.Version4;
+						exportpdf.Export(viewer1.Document, m_saveFileDialogPdf.FileName);
+						break;
+					case btnIdExportRtf:
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+						if (m_saveFileDialogRtf.ShowDialog(this) != DialogResult.OK)
+						{
+							return;
+						}
+						DataDynamics.ActiveReports.Export.Rtf.RtfExport exportrtf = new DataDynamics.ActiveReports.Export.Rtf.RtfExport();
+						exportrtf.EnableShapes = true;
+						exportrtf.Export(viewer1.Document, m_saveFileDialogRtf.FileName);
+						break;
+					case btnIdExportMail:
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+						String temp_mail_path;
+						// The temporary PDF is named after the document; with no name set, it
+						// becomes a bare ".pdf" in the temp folder.
+						temp_mail_path = System.IO.Path.GetTempPath()+ m_doc_name;
+						temp_mail_path = System.IO.Path.ChangeExtension(temp_mail_path, "pdf");
+                    
+						DataDynamics.ActiveReports.Export.Pdf.PdfExport exportpdfmail = new DataDynamics.ActiveReports.Export.Pdf.PdfExport();
+						exportpdfmail.ImageResolution = 300;
+						exportpdfmail.Options.Application = "GALMETRA Okna";
+						exportpdfmail.ConvertMetaToPng = true;
+						exportpdfmail.ImageQuality = DataDynamics.ActiveReports.Export.Pdf.ImageQuality.Medium;
+						exportpdfmail.Version = DataDynamics.ActiveReports.Export.Pdf.PdfVersion.Version4;
+						exportpdfmail.Export(viewer1.Document, temp_mail_path);
+
+						// Send failures are ignored so the temporary file is still deleted.
+						try
+						{
+							m_doc.SendFile(temp_mail_path);
+						}
+						catch (Exception)
+						{
+						}
+
+						System.IO.File.Delete(temp_mail_path);
+
+						break;
+					case btnIdExportXls:
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+						if (m_saveFileDialogExcell.ShowDialog(this) != DialogResult.OK)
+						{
+							return;
+						}
+						DataDynamics.ActiveReports.Export.Xls.XlsExport exportxls = new DataDynamics.ActiveReports.Export.Xls.XlsExport();
+						exportxls.FileFormat = DataDynamics.ActiveReports.Export.Xls.FileFormat.Excel8;
+						exportxls.UseCellMerging = true;
+						exportxls.Export(viewer1.Document, m_saveFileDialogExcell.FileName);
+						break;
+					case btnIdExportTxt:
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+						if (m_saveFileDialogTXT.ShowDialog(this) != DialogResult.OK)
+						{
+							return;
+						}
+						DataDynamics.ActiveReports.Export.Text.TextExport exporttext = new DataDynamics.ActiveReports.Export.Text.TextExport();
+						// Where the decimal separator is a comma, fields are split with a
+						// semicolon so numbers stay in one field.
+						exporttext.TextDelimiter = (CultureInfo.InstalledUICulture.NumberFormat.NumberDecimalSeparator == ",") ? ";" : ",";
+						exporttext.Encoding = Encoding.UTF8;
+						exporttext.Export (viewer1.Document, m_saveFileDialogTXT.FileName);
+						break;
+					case btnIdZmienKolejnosc:
+						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
+						{
+							return; //printing in progress
+						}
+
+						viewer1.TableOfContents.Clear();
+
+						int selected_page = viewer1.ReportViewer.CurrentPage;
+						DataDynamics.ActiveReports.Document.Document doc = viewer1.Document;
+						DataDynamics.ActiveReports.Document.Document new_doc = new DataDynamics.ActiveReports.Document.Document();
+						// An empty document is shown while the pages are copied, so the old one is
+						// no longer displayed when it is disposed.
+						viewer1.Document = new DataDynamics.ActiveReports.Document.Document();
+						// Pages are cloned last to first; a page whose clone fails is dropped
+						// without notice.
+						for (int i = (doc.Pages.Count>0) ? doc.Pages.Count-1 : -1 ; i >= 0 ; i--)
+						{
+							DataDynamics.ActiveReports.Document.Page page = doc.Pages[i];
+							try
+							{
+								new_doc.Pages.Add((Page)page.Clone());
+							}
+							catch (Exception)
+							{
+							}
+						}
+						viewer1.Document = new_doc;
+						doc.Dispose();
+
+						// The page is first moved to the other end of the document, likely so the
+						// next assignment counts as a change and the view redraws.
+						viewer1.ReportViewer.CurrentPage = (selected_page > 0) ? 0 : viewer1.Document.Pages.Count-1;
+						viewer1.ReportViewer.CurrentPage = selected_page;
+						break;
+				}
+			}
+		}
+
+		private void frmViewer_Load(object sender, System.EventArgs e)
+		{
+			// The resource name depends on the region code; if no such resources exist, the
+			// caption and localization stay at their defaults.
+			string locale = System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
+			try
+			{
+				ResourceManager res = new ResourceManager("PriveZa.localization-"+locale, this.GetType().Assembly);
+				this.Text = res.GetString("ViewerCaption")+((m_doc_name != null) ? " <"+m_doc_name+">" : "");
+				viewer1.Localize= res;
+			}
+			catch(Exception)
+			{
+			}
+
+		}
+	}
+}

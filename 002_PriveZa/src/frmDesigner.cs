@@ -1476,7 +1476,7 @@ namespace PriveZa
                 {
                     sr = new MemoryStream();
                     if (newFormat)
-                        doc.Save(sr, RdfFormat.Enhanced, SaveOptions.Compress);
+                        doc.Save(sr, RdfFormat.Enhanced, DataDynamics.ActiveReports.Document.SaveOptions.Compress);
                     else
                         doc.Save(sr, RdfFormat.OldFormat);
                     doc.Dispose();

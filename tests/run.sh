@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Builds every part and runs all tests under mono; windows need an X display, so Xvfb.
+# Ends with one line "N passed, N failed"; exits 1 when a test fails.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build tests/Tests.csproj -nologo -v q
+runner=$(find "$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')xunit.runner.console/2.9.3/tools/net472" -name xunit.console.exe | head -n 1)
+export MONO_IOMAP=all
+xvfb-run -a mono "$runner" tests/bin/Debug/Tests.dll -noappdomain -parallel none -xml tests/bin/results.xml || true
+total=$(grep -o '<assembly [^>]*' tests/bin/results.xml | grep -o ' total="[0-9]*"' | grep -o '[0-9]*')
+failed=$(grep -o '<assembly [^>]*' tests/bin/results.xml | grep -o ' failed="[0-9]*"' | grep -o '[0-9]*')
+echo "$((total - failed)) passed, $failed failed"
+[ "$failed" = 0 ]

@@ -1,0 +1,181 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using DataDynamics.ActiveReports;
+using DataDynamics.ActiveReports.Document;
+using PriveZa;
+using Xunit;
+using static Tests.Reports;
+
+namespace Tests
+{
+    /// <summary>Loading and running reports through frmDesigner, as the host calls it.</summary>
+    public class PriveZaReportTests
+    {
+        const string Records = "<R Nr=\"1\" Nazwa=\"Okno uchylne\" /><R Nr=\"2\" Nazwa=\"Okno rozwierne\" /><R Nr=\"3\" Nazwa=\"Drzwi\" />";
+
+        static string MainWithSub(string dir, string records, float detailHeight = 0.6f)
+        {
+            Rpx(dir, "sub.rpx", "<Section Type=\"ReportHeader\" Name=\"SubHeader\" Height=\"0.25\">"
+                + Field("Opis", "=&quot;Sub: &quot; + rpt.Parameters[&quot;Nazwa&quot;].Value") + "</Section>",
+                "<Parameters><Parameter Key=\"Nazwa\" Value=\"\" /></Parameters>");
+            return Rpx(dir, "main.rpx",
+                "<Section Type=\"PageHeader\" Name=\"PageHeader\" Height=\"0.3\">" + Field("Tytul", "=rpt.Parameters[&quot;Tytul&quot;].Value") + "</Section>"
+                + "<Section Type=\"Detail\" Name=\"Detail\" Height=\"" + detailHeight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\">" + Field("Nazwa", "Nazwa")
+                + "<Control Type=\"AR.SubReport\" Name=\"Sub1\" Left=\"0\" Top=\"0.3\" Width=\"3\" Height=\"0.25\" ReportName=\"sub.rpx\" /></Section>",
+                XmlSource(XmlData(dir, records)) + "<Parameters><Parameter Key=\"Tytul\" Value=\"\" /></Parameters>");
+        }
+
+        [Fact]
+        public void LoadReportWithSubReportGivesEachRecordsText()
+        {
+            string dir = NewDir();
+            frmDesigner designer = NewDesigner();
+            Assert.True(designer.LoadReport(MainWithSub(dir, Records)));
+            Assert.True(designer.SetParameter("Tytul", "Zamowienie 7"));
+            Document doc = Load(designer.GetDocumentData(true));
+            var texts = Texts(doc);
+            Assert.Contains("Zamowienie 7", texts);
+            foreach (string name in new[] { "Okno uchylne", "Okno rozwierne", "Drzwi" })
+            {
+                Assert.Contains(name, texts);
+                Assert.Contains("Sub: " + name, texts);
+            }
+            Assert.True(texts.IndexOf("Okno uchylne") < texts.IndexOf("Sub: Okno uchylne"));
+        }
+
+        [Fact]
+        public void PreparedReportCountsItsPages()
+        {
+            string dir = NewDir();
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(MainWithSub(dir, Records, 4f));
+            int report = designer.PrepareReport();
+            Assert.Equal(2, designer.GetPagesCount(report));
+            Assert.NotNull(designer.GetPageAsEMF(report, 1));
+            Assert.Null(designer.GetPageAsEMF(report, 5));
+            designer.FreeReport(report);
+            Assert.Equal(-1, designer.GetPagesCount(report + 1));
+        }
+
+        [Fact]
+        public void ReportWithNoRecordsGivesAnEmptyDocument()
+        {
+            string dir = NewDir();
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(MainWithSub(dir, ""));
+            Assert.Empty(Load(designer.GetDocumentData(false)).Pages.Cast<Page>());
+        }
+
+        [Fact]
+        public void UnloadedReportsAreNotRun()
+        {
+            string dir = NewDir();
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(MainWithSub(dir, Records));
+            designer.UnloadReports();
+            Assert.Null(designer.m_last_rpt);
+            Assert.Empty(Texts(Load(designer.GetDocumentData(true))));
+            Assert.True(designer.SupportsAppLock);
+            designer.Clean();
+        }
+
+        [Fact]
+        public void LoadingRewritesLegacyLayouts()
+        {
+            string dir = NewDir();
+            string png = Path.Combine(dir, "logo.png");
+            new Bitmap(4, 4).Save(png);
+            string path = Rpx(dir, "legacy.rpx",
+                "<Section Type=\"GroupHeader\" Name=\"GH\" DataField=\"A,B\" Height=\"0.25\">"
+                + Field("L", "", 0, "AR.Label", "Caption=\"Napis\"") + "</Section>"
+                + "<Section Type=\"Detail\" Name=\"Detail\" Height=\"1\">"
+                + Field("Simple", "=Nazwa") + Field("Cmp", "=A=1 &amp;&amp; B!=2 &amp;&amp; C&lt;=3")
+                + "<Control Type=\"AR.Picture\" Name=\"Logo\" Tag=\"reload=logo.png\" />"
+                + "<Control Type=\"AR.Picture\" Name=\"Okno\" Tag=\"WHOkno\" />"
+                + "<Control Type=\"AR.RichTextBox\" Name=\"Note\" Tag=\"WHNotatka\" /></Section>");
+            frmDesigner designer = NewDesigner();
+            Assert.True(designer.LoadReport(path));
+            ActiveReport rpt = designer.m_last_rpt;
+            Assert.Equal("=A.ToString() + \"|\" + B.ToString() + \"|\"", ((GroupHeader)rpt.Sections["GH"]).DataField);
+            var label = rpt.Sections["GH"].Controls["L"];
+            Assert.IsType<DataDynamics.ActiveReports.TextBox>(label);
+            Assert.Equal("Napis", ((DataDynamics.ActiveReports.TextBox)label).Text);
+            var detail = rpt.Sections["Detail"].Controls;
+            Assert.Equal("Nazwa", detail["Simple"].DataField);
+            Assert.Equal("=A==1 && B!=2 && C<=3", detail["Cmp"].DataField);
+            Assert.NotNull(((Picture)detail["Logo"]).Image);
+            Assert.StartsWith("#WHOknoInst", (string)detail["Okno"].Tag);
+            Assert.StartsWith("#WHNotatkaInst", (string)detail["Note"].Tag);
+            Assert.Equal("Note", ((DataDynamics.ActiveReports.RichTextBox)detail["Note"]).RTF);
+        }
+
+        [Fact]
+        public void ConnectionStringLosesProviderParts()
+        {
+            frmDesigner designer = new frmDesigner();
+            designer.ConnectionString = "Provider=SQLOLEDB.1;Data Source=srv;Initial Catalog=okna_shared;Auto Translate=False;Pooling=false;";
+            Assert.Equal("Data Source=srv;Initial Catalog=Raporter_Shared;pooling=true;", Internal(designer, "m_conn_str"));
+            designer.ConnectionString = "Provider=sqlncli11;Data Source=srv;";
+            Assert.Equal("Pooling=true;Data Source=srv;", Internal(designer, "m_conn_str"));
+        }
+
+        [Fact]
+        public void ParamQueryPutsParameterValuesIntoTheSql()
+        {
+            Type paramQuery = typeof(frmDesigner).Assembly.GetType("PriveZa.ParamQuery");
+            ActiveReport rpt = new ActiveReport();
+            rpt.Parameters.Add(new Parameter { Key = "SrcDoc", Value = "5" });
+            rpt.Parameters.Add(new Parameter { Key = "Name", Value = "O'K" });
+            string sql = "select * from t where a = <%SrcDoc%> and n = '<%Name|Podaj|x%>' and u = <%Other|Inne|7%>";
+            Assert.Equal("select * from t where a = 5 and n = 'O''K' and u = 7", CallStatic(paramQuery, "Build", rpt, sql, false));
+            Assert.EndsWith("u = <%Other|Inne|7%>", (string)CallStatic(paramQuery, "Build", rpt, sql, true));
+        }
+
+        [Fact]
+        public void RowFilterSubReportShowsOnlyItsParentsRowsAndHidesWhenEmpty()
+        {
+            string dir = NewDir();
+            Rpx(dir, "lines.rpx", "<Section Type=\"Detail\" Name=\"LineDetail\" Height=\"0.25\">" + Field("Line", "Line") + "</Section>");
+            string main = Rpx(dir, "main.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.5\">" + Field("Name", "Name")
+                + "<Control Type=\"AR.SubReport\" Name=\"Lines\" Left=\"0\" Top=\"0.25\" Width=\"3\" Height=\"0.25\" ReportName=\"lines.rpx\" /></Section>");
+            DataTable parents = new DataTable();
+            parents.Columns.Add("Id", typeof(int));
+            parents.Columns.Add("Name", typeof(string));
+            parents.Rows.Add(1, "first");
+            parents.Rows.Add(2, "second");
+            parents.Rows.Add(3, "empty");
+            DataTable lines = new DataTable();
+            lines.Columns.Add("Id", typeof(int));
+            lines.Columns.Add("Line", typeof(string));
+            lines.Rows.Add(1, "1a");
+            lines.Rows.Add(2, "2a");
+            lines.Rows.Add(1, "1b");
+            lines.ExtendedProperties["FilterFields"] = "Id";
+
+            frmDesigner designer = NewDesigner();
+            Assert.True(designer.LoadReport(main));
+            designer.m_last_rpt.DataSource = parents;
+            ((SubReport)designer.m_last_rpt.Sections["Detail"].Controls["Lines"]).Report.DataSource = new DataView(lines);
+            var texts = Texts(Load(designer.GetDocumentData(true)));
+            Assert.Equal(new[] { "first", "1a", "1b", "second", "2a", "empty" }, texts.ToArray());
+        }
+
+        [Fact]
+        public void ReportScriptReachesTheRuntime()
+        {
+            string dir = NewDir();
+            string path = Rpx(dir, "script.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.3\">" + Field("Nazwa", "Nazwa") + "</Section>",
+                XmlSource(XmlData(dir, Records)),
+                "public void ActiveReport_ReportStart() { SetDataObject(\"started:\" + main_report_path); }\n"
+                + "public void Detail_Format() { rpt.Sections[\"Detail\"].Controls[\"Nazwa\"].Visible = (string)Recordset[\"Nazwa\"].Value != \"Drzwi\"; }");
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(path);
+            var texts = Texts(Load(designer.GetDocumentData(true)));
+            Assert.Equal("started:" + dir, designer.DataObject);
+            Assert.Equal(new[] { "Okno uchylne", "Okno rozwierne" }, texts.ToArray());
+        }
+    }
+}

@@ -1161,6 +1161,8 @@ namespace PriveZa
 
         public void PrintEx(bool direct, byte copies, string printer)
         {
+            Copies = copies;
+            Printer = printer;
             Print(direct);
         }
 
@@ -1264,7 +1266,10 @@ namespace PriveZa
         {
             DataDynamics.ActiveReports.Document.Document doc = PrintHelper(null, null, true);
             if (doc != null)
+            {
+                doc.Printer.PrinterSettings.Copies = (short)m_copies;
                 doc.Print(!direct, true, false);
+            }
             doc.Dispose();
         }
 

@@ -41,7 +41,7 @@ namespace DataDynamics.ActiveReports.Document
     public abstract class CanvasItem
     {
         public RectangleF Bounds { get; set; }
-        internal abstract void Draw(Graphics g);
+        internal abstract void Draw(Graphics g, Func<RectangleF, RectangleF> map, float scale, bool atPoint);
         internal abstract void Write(XmlWriter w);
         internal CanvasItem Moved(float dx, float dy)
         {
@@ -76,17 +76,26 @@ namespace DataDynamics.ActiveReports.Document
         public TextAlignment Alignment { get; set; }
         public VerticalTextAlignment VerticalAlignment { get; set; }
 
-        internal override void Draw(Graphics g)
+        internal override void Draw(Graphics g, Func<RectangleF, RectangleF> map, float scale, bool atPoint)
         {
+            RectangleF r = map(Bounds);
             if (BackColor.A > 0)
-                using (Brush b = new SolidBrush(BackColor)) g.FillRectangle(b, Bounds);
+                using (Brush b = new SolidBrush(BackColor)) g.FillRectangle(b, r);
             if (ForeColor.A == 0 || string.IsNullOrEmpty(Text)) return;
             using (StringFormat f = new StringFormat())
             using (Brush b = new SolidBrush(ForeColor))
+            using (Font font = new Font(Font.FontFamily, Font.SizeInPoints * scale, Font.Style, GraphicsUnit.Point))
             {
                 f.Alignment = Alignment == TextAlignment.Center ? StringAlignment.Center : Alignment == TextAlignment.Right ? StringAlignment.Far : StringAlignment.Near;
                 f.LineAlignment = VerticalAlignment == VerticalTextAlignment.Middle ? StringAlignment.Center : VerticalAlignment == VerticalTextAlignment.Bottom ? StringAlignment.Far : StringAlignment.Near;
-                g.DrawString(Text, Font, b, Bounds, f);
+                // Mono's printer surfaces draw no text into a layout rectangle, and take a text's
+                // point in points (1/72 inch) where the page unit is 1/100 inch: there the text is
+                // drawn at the aligned point, converted.
+                if (atPoint)
+                    g.DrawString(Text, font, b, new PointF((f.Alignment == StringAlignment.Near ? r.Left : f.Alignment == StringAlignment.Center ? r.Left + r.Width / 2 : r.Right) * 0.72f,
+                        (f.LineAlignment == StringAlignment.Near ? r.Top : f.LineAlignment == StringAlignment.Center ? r.Top + r.Height / 2 : r.Bottom) * 0.72f), f);
+                else
+                    g.DrawString(Text, font, b, r, f);
             }
         }
 
@@ -125,7 +134,7 @@ namespace DataDynamics.ActiveReports.Document
         public Image Image { get; set; }
         public DrawImageItem(Image image, RectangleF bounds) { Image = image; Bounds = bounds; }
 
-        internal override void Draw(Graphics g) { g.DrawImage(Image, Bounds); }
+        internal override void Draw(Graphics g, Func<RectangleF, RectangleF> map, float scale, bool atPoint) { g.DrawImage(Image, map(Bounds)); }
 
         internal override void Write(XmlWriter w)
         {
@@ -174,16 +183,29 @@ namespace DataDynamics.ActiveReports.Document
             CanvasItems.Add(new DrawImageItem(copy ? (Image)image.Clone() : image, bounds));
         }
 
-        /// <summary>Draws the page's items; bounds is the page's place on g, in inches.</summary>
+        /// <summary>
+        /// Draws the page's items; bounds is the page's place on g, in inches. Items are drawn in
+        /// g's own units, with fonts scaled as the page is.
+        /// </summary>
         public void Draw(Graphics g, RectangleF bounds)
         {
-            var state = g.Save();
-            g.PageUnit = GraphicsUnit.Inch;
-            g.PageScale = 1;
-            g.TranslateTransform(bounds.X, bounds.Y);
-            if (Width > 0 && Height > 0) g.ScaleTransform(bounds.Width / Width, bounds.Height / Height);
-            foreach (CanvasItem item in CanvasItems) item.Draw(g);
-            g.Restore(state);
+            float perInch;
+            switch (g.PageUnit)
+            {
+                case GraphicsUnit.Inch: perInch = 1; break;
+                case GraphicsUnit.Point: perInch = 72; break;
+                case GraphicsUnit.Millimeter: perInch = 25.4f; break;
+                case GraphicsUnit.Document: perInch = 300; break;
+                default: perInch = g.DpiX; break;
+            }
+            Draw(g, bounds, perInch / g.PageScale, false);
+        }
+
+        internal void Draw(Graphics g, RectangleF bounds, float perInch, bool atPoint)
+        {
+            float sx = Width > 0 ? bounds.Width / Width : 1, sy = Height > 0 ? bounds.Height / Height : 1;
+            Func<RectangleF, RectangleF> map = r => new RectangleF((bounds.X + r.X * sx) * perInch, (bounds.Y + r.Y * sy) * perInch, r.Width * sx * perInch, r.Height * sy * perInch);
+            foreach (CanvasItem item in CanvasItems) item.Draw(g, map, sy, atPoint);
         }
 
         public object Clone()
@@ -228,6 +250,13 @@ namespace DataDynamics.ActiveReports.Document
             set { m_page_settings = value; }
         }
         internal bool HasPageSettings { get { return m_page_settings != null; } }
+        internal bool HasPrinterSettings { get { return m_printer_settings != null; } }
+        /// <summary>The copies to print; the printer is PrinterName.</summary>
+        public PrinterSettings PrinterSettings
+        {
+            get { return m_printer_settings ?? (m_printer_settings = new PrinterSettings()); }
+        }
+        private PrinterSettings m_printer_settings;
         /// <summary>Drops the page settings, so the next print takes the printer's own.</summary>
         public void Reinitialize() { m_page_settings = null; }
     }
@@ -311,6 +340,7 @@ namespace DataDynamics.ActiveReports.Document
                 pd.DocumentName = Name;
                 if (!string.IsNullOrEmpty(Printer.PrinterName)) pd.PrinterSettings.PrinterName = Printer.PrinterName;
                 if (Printer.HasPageSettings) pd.DefaultPageSettings = Printer.DefaultPageSettings;
+                if (Printer.HasPrinterSettings) pd.PrinterSettings.Copies = Printer.PrinterSettings.Copies;
                 if (showPrintDialog)
                     using (PrintDialog dlg = new PrintDialog { Document = pd, UseEXDialog = true })
                         if (dlg.ShowDialog() != DialogResult.OK) return;
@@ -319,8 +349,10 @@ namespace DataDynamics.ActiveReports.Document
                 {
                     if (index < Pages.Count)
                     {
+                        // A printer's Display unit is a hundredth of an inch.
                         Page p = Pages[index++];
-                        p.Draw(e.Graphics, new RectangleF(0, 0, p.Width, p.Height));
+                        e.Graphics.PageUnit = GraphicsUnit.Display;
+                        p.Draw(e.Graphics, new RectangleF(0, 0, p.Width, p.Height), 100, true);
                     }
                     e.HasMorePages = index < Pages.Count;
                 };

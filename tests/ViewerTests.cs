@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DataDynamics.ActiveReports.Document;
+using PriveZa;
+using Xunit;
+using static Tests.Reports;
+
+namespace Tests
+{
+    /// <summary>Preview, exports, mail, page order, printing and host pages.</summary>
+    public class ViewerTests
+    {
+        /// <summary>Three records, two to a page.</summary>
+        static string TwoPageReport(string dir)
+        {
+            return Rpx(dir, "pages.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"4\">" + Field("Nazwa", "Nazwa") + "</Section>",
+                XmlSource(XmlData(dir, "<R Nazwa=\"Okno uchylne\" /><R Nazwa=\"Okno rozwierne\" /><R Nazwa=\"Drzwi\" />")));
+        }
+
+        static DataDynamics.ActiveReports.Viewer.Viewer Viewer() { return Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>(); }
+
+        [Fact]
+        public void PreviewExportsMailsAndReversesPages()
+        {
+            string dir = NewDir();
+            Environment.SetEnvironmentVariable("WHOKNA_OUTBOX", Path.Combine(dir, "outbox"));
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(TwoPageReport(dir));
+            string[] shown = null, reversed = null;
+            var ui = new Ui()
+                .Step(() => shown = Viewer().Document.Pages.Cast<Page>().Select(p => Texts(p)[0]).ToArray())
+                .Step(() => Ui.Click("Eksportuj do HTML")).Path(Path.Combine(dir, "r.htm"))
+                .Step(() => Ui.Click("Eksportuj do PDF")).Path(Path.Combine(dir, "r.pdf"))
+                .Step(() => Ui.Click("Eksportuj do RTF")).Path(Path.Combine(dir, "r.rtf"))
+                .Step(() => Ui.Click("Eksportuj do XLS")).Path(Path.Combine(dir, "r.xls"))
+                .Step(() => Ui.Click("Eksportuj do TXT")).Path(Path.Combine(dir, "r.txt"))
+                .Step(() => Ui.Click("Wyślij pocztą"))
+                .Step(() => { Ui.Click("Zmień kolejność stron"); reversed = Viewer().Document.Pages.Cast<Page>().Select(p => Texts(p)[0]).ToArray(); })
+                .Step(() => Application.OpenForms.Cast<Form>().First(f => f is frmViewer).Close());
+            ui.Start();
+            designer.Preview();
+            Assert.Null(ui.Failure);
+            Assert.Equal(new[] { "Okno uchylne", "Drzwi" }, shown);
+            Assert.Equal(new[] { "Drzwi", "Okno uchylne" }, reversed);
+            foreach (string file in new[] { "r.htm", "r.rtf", "r.xls", "r.txt" })
+                Assert.Contains("Okno rozwierne", File.ReadAllText(Path.Combine(dir, file)));
+            Assert.Contains("Okno uchylne", PdfText(Path.Combine(dir, "r.pdf")));
+            Assert.Contains("Drzwi", PdfText(Path.Combine(dir, "outbox", "rpt.pdf")));
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "rpt.pdf")));
+        }
+
+        static string PdfText(string pdf)
+        {
+            var p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+            string text = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return text;
+        }
+
+        [Fact]
+        public void PreviewInTheHostsViewerControl()
+        {
+            string dir = NewDir();
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(TwoPageReport(dir));
+            frmViewerCtrl viewer = new frmViewerCtrl();
+            viewer.m_modal = false;
+            Document doc = (Document)designer.GetPreview(viewer);
+            Assert.Equal(2, doc.Pages.Count);
+            Assert.Contains("Drzwi", Texts(doc));
+        }
+
+        [Fact]
+        public void DirectPrintComesOutOfThePdfPrinter()
+        {
+            string dir = NewDir(), pdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PDF");
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(TwoPageReport(dir));
+            designer.PrintEx(true, 1, "PDF");
+            string printed = null;
+            for (int i = 0; i < 60 && printed == null; i++, Thread.Sleep(500))
+                printed = Directory.Exists(pdfDir) ? Directory.GetFiles(pdfDir).FirstOrDefault(f => File.GetLastWriteTime(f) > start) : null;
+            Assert.NotNull(printed);
+            Thread.Sleep(1000);
+            string text = PdfText(printed);
+            Assert.Contains("Okno uchylne", text);
+            Assert.Contains("Drzwi", text);
+        }
+
+        [Fact]
+        public void PrinterInterfaceGivesMarginsInTenthsOfAMillimetre()
+        {
+            IPrinterInterface printer = new frmDesigner().GetPrinter();
+            Assert.Equal(50, printer.MarginTop);
+            Assert.Equal(88, printer.MarginBottom);
+            Assert.True(printer.PaperWidth > 0 && printer.PaperHeight > printer.PaperWidth);
+            Assert.Equal(0, printer.GetDevNames);
+        }
+
+        /// <summary>A minimal EMF: header, one rectangle, end of file.</summary>
+        static byte[] Emf()
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            foreach (int v in new[] { 1, 88, 0, 0, 99, 99, 0, 0, 2645, 2645, 0x464D4520, 0x10000, 132, 3 }) w.Write(v);
+            w.Write((short)1); w.Write((short)0);
+            foreach (int v in new[] { 0, 0, 0, 1024, 768, 320, 240, 43, 24, 10, 10, 90, 90, 14, 20, 0, 16, 20 }) w.Write(v);
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void HostPagesLeadTheNextDocument()
+        {
+            string dir = NewDir();
+            frmDesigner designer = NewDesigner();
+            designer.GetPrinter();
+            Assert.True(designer.AddPage(Emf(), Emf()));
+            designer.LoadReport(TwoPageReport(dir));
+            Document doc = designer.GetDocument();
+            Assert.Equal(3, doc.Pages.Count);
+            Assert.IsType<WHPage>(doc.Pages[0]);
+            Assert.Equal(2, doc.Pages[0].CanvasItems.OfType<DrawImageItem>().Count());
+            Assert.Equal("Okno uchylne", Texts(doc.Pages[1])[0]);
+        }
+    }
+}

@@ -48,7 +48,13 @@ namespace Tests
         void Run(Action step)
         {
             try { step(); }
-            catch (Exception ex) { Failure = Failure ?? ex; foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close(); }
+            catch (Exception ex)
+            {
+                Failure = Failure ?? ex;
+                m_steps.Clear();
+                m_paths.Clear();
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+            }
         }
 
         public static IEnumerable<Control> All(Control c)
@@ -65,11 +71,12 @@ namespace Tests
             return Application.OpenForms.Cast<Form>().SelectMany(All).OfType<T>().First();
         }
 
-        /// <summary>Clicks the tool strip button with that tooltip.</summary>
+        /// <summary>Clicks the tool strip button with that tooltip, also where it stands in the strip's overflow.</summary>
         public static void Click(string toolTip)
         {
-            Application.OpenForms.Cast<Form>().SelectMany(All).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
-                .First(i => i.ToolTipText == toolTip || i.Text == toolTip).PerformClick();
+            ToolStripItem item = Application.OpenForms.Cast<Form>().SelectMany(All).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+                .First(i => i.ToolTipText == toolTip || i.Text == toolTip);
+            typeof(ToolStripItem).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(item, new object[] { EventArgs.Empty });
         }
     }
 }

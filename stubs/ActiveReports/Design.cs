@@ -230,7 +230,7 @@ namespace DataDynamics.ActiveReports.Design
         internal void PlaceTool(ToolboxItem tool, Section section, PointF location)
         {
             if (!Change(LayoutChangeType.Add)) return;
-            IComponent[] created = tool.CreateComponents();
+            IComponent[] created = tool.CreateComponents(new Host());
             foreach (ARControl c in created.OfType<ARControl>())
             {
                 int n = 1;
@@ -242,6 +242,7 @@ namespace DataDynamics.ActiveReports.Design
                 if (section.Height < c.Top + c.Height) section.Height = c.Top + c.Height;
             }
             Changed(LayoutChangeType.Add);
+            if (created.Length > 0) Selection.Select(created[0]);
         }
 
         /// <summary>The designer's tool strips; their items act on the report in this designer.</summary>
@@ -301,6 +302,40 @@ namespace DataDynamics.ActiveReports.Design
             foreach (ARControl c in Selection.OfType<ARControl>()) change(c);
             Changed(LayoutChangeType.Properties);
         }
+    }
+
+    /// <summary>The designer host that toolbox items create their components through.</summary>
+    internal class Host : IDesignerHost
+    {
+        private readonly Container m_container = new Container();
+        public bool Loading { get { return false; } }
+        public bool InTransaction { get { return false; } }
+        public IContainer Container { get { return m_container; } }
+        public IComponent RootComponent { get { return null; } }
+        public string RootComponentClassName { get { return typeof(ActiveReport).FullName; } }
+        public string TransactionDescription { get { return ""; } }
+        public event EventHandler Activated { add { } remove { } }
+        public event EventHandler Deactivated { add { } remove { } }
+        public event EventHandler LoadComplete { add { } remove { } }
+        public event DesignerTransactionCloseEventHandler TransactionClosed { add { } remove { } }
+        public event DesignerTransactionCloseEventHandler TransactionClosing { add { } remove { } }
+        public event EventHandler TransactionOpened { add { } remove { } }
+        public event EventHandler TransactionOpening { add { } remove { } }
+        public void Activate() { }
+        public IComponent CreateComponent(Type componentClass) { return (IComponent)Activator.CreateInstance(componentClass); }
+        public IComponent CreateComponent(Type componentClass, string name) { return CreateComponent(componentClass); }
+        public DesignerTransaction CreateTransaction() { return null; }
+        public DesignerTransaction CreateTransaction(string description) { return null; }
+        public void DestroyComponent(IComponent component) { component.Dispose(); }
+        public IDesigner GetDesigner(IComponent component) { return null; }
+        public Type GetType(string typeName) { return Type.GetType(typeName); }
+        public void AddService(Type serviceType, object serviceInstance) { }
+        public void AddService(Type serviceType, object serviceInstance, bool promote) { }
+        public void AddService(Type serviceType, ServiceCreatorCallback callback) { }
+        public void AddService(Type serviceType, ServiceCreatorCallback callback, bool promote) { }
+        public void RemoveService(Type serviceType) { }
+        public void RemoveService(Type serviceType, bool promote) { }
+        public object GetService(Type serviceType) { return null; }
     }
 
     /// <summary>Lists the report's sections and their controls; picking one selects it.</summary>

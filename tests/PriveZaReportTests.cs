@@ -47,6 +47,21 @@ namespace Tests
         }
 
         [Fact]
+        public void SubReportIsFoundInTheSubFolder()
+        {
+            string dir = NewDir();
+            string main = MainWithSub(dir, Records);
+            Directory.CreateDirectory(Path.Combine(dir, "Sub"));
+            File.Move(Path.Combine(dir, "sub.rpx"), Path.Combine(dir, "Sub", "sub.rpx"));
+            frmDesigner designer = NewDesigner();
+            // Not found by its name, the sub-report is reported in a message box, then looked for in .\Sub\.
+            var ui = new Ui().Step(() => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Last().Close());
+            ui.Start();
+            Assert.True(designer.LoadReport(main));
+            Assert.Contains("Sub: Drzwi", Texts(Load(designer.GetDocumentData(true))));
+        }
+
+        [Fact]
         public void PreparedReportCountsItsPages()
         {
             string dir = NewDir();
@@ -168,13 +183,16 @@ namespace Tests
         {
             string dir = NewDir();
             string path = Rpx(dir, "script.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.3\">" + Field("Nazwa", "Nazwa") + "</Section>",
-                XmlSource(XmlData(dir, Records)),
-                "public void ActiveReport_ReportStart() { SetDataObject(\"started:\" + main_report_path); }\n"
+                XmlSource(XmlData(dir, Records)) + "<Parameters><Parameter Key=\"SrcDoc\" Value=\"\" /></Parameters>",
+                "public void ActiveReport_ReportStart() { SetDataObject(\"started:\" + main_report_path + (GetDocument() != null ? new StreamReader(GetXMLStream()).ReadToEnd() : \"\")); }\n"
                 + "public void Detail_Format() { rpt.Sections[\"Detail\"].Controls[\"Nazwa\"].Visible = (string)Recordset[\"Nazwa\"].Value != \"Drzwi\"; }");
+            File.WriteAllText(Path.Combine(dir, "documents.xml"), "<Documents><Document srcdoc=\"7\"><Pozycja srcdoc=\"7\" /></Document></Documents>");
+            Environment.SetEnvironmentVariable("WHOKNA_DOCUMENTS", Path.Combine(dir, "documents.xml"));
             frmDesigner designer = NewDesigner();
             designer.LoadReport(path);
+            designer.SetParameter("SrcDoc", "7");
             var texts = Texts(Load(designer.GetDocumentData(true)));
-            Assert.Equal("started:" + dir, designer.DataObject);
+            Assert.Equal("started:" + dir + "<Document srcdoc=\"7\">\n  <Pozycja srcdoc=\"7\" />\n</Document>", ((string)designer.DataObject).Replace("\r", ""));
             Assert.Equal(new[] { "Okno uchylne", "Okno rozwierne" }, texts.ToArray());
         }
     }

@@ -18,6 +18,8 @@ namespace Tests
 
         public Ui Step(Action step) { m_steps.Enqueue(step); return this; }
         public Ui Path(string path) { m_paths.Enqueue(path); return this; }
+        /// <summary>Answers the next dialog by pressing its button with that text.</summary>
+        public Ui Press(string button) { m_paths.Enqueue("!" + button); return this; }
 
         public void Start()
         {
@@ -29,8 +31,10 @@ namespace Tests
                     Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().FullName.Contains("DialogForm") && f.Visible);
                     if (dialog != null && m_paths.Count > 0)
                     {
-                        All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = m_paths.Dequeue();
-                        Button ok = All(dialog).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open");
+                        string answer = m_paths.Dequeue();
+                        if (!answer.StartsWith("!"))
+                            All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = answer;
+                        Button ok = All(dialog).OfType<Button>().First(b => answer.StartsWith("!") ? b.Text == answer.Substring(1) : b.Text == "Save" || b.Text == "Open");
                         dialog.BeginInvoke((Action)ok.PerformClick);
                     }
                     else if (dialog == null && m_steps.Count > 0)

@@ -53,12 +53,48 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "rpt.pdf")));
         }
 
-        static string PdfText(string pdf)
+        static string PdfText(string pdf, string tool = "pdftotext")
         {
-            var p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+            var p = Process.Start(new ProcessStartInfo(tool, "\"" + pdf + "\"" + (tool == "pdftotext" ? " -" : "")) { RedirectStandardOutput = true, UseShellExecute = false });
             string text = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             return text;
+        }
+
+        static readonly string PdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PDF");
+
+        /// <summary>The PDF printer's files with their times, before a print.</summary>
+        static System.Collections.Generic.Dictionary<string, DateTime> PdfFiles()
+        {
+            return Directory.Exists(PdfDir) ? Directory.GetFiles(PdfDir).ToDictionary(f => f, File.GetLastWriteTimeUtc) : new System.Collections.Generic.Dictionary<string, DateTime>();
+        }
+
+        /// <summary>The text of the PDF that the printer writes anew after the given listing.</summary>
+        static string Printed(System.Collections.Generic.Dictionary<string, DateTime> before, string tool = "pdftotext")
+        {
+            string printed = null;
+            for (int i = 0; i < 60 && printed == null; i++, Thread.Sleep(500))
+                printed = PdfFiles().FirstOrDefault(f => !before.ContainsKey(f.Key) || before[f.Key] != f.Value).Key;
+            Assert.NotNull(printed);
+            Thread.Sleep(1000);
+            return PdfText(printed, tool);
+        }
+
+        /// <summary>The viewer's own Print button; the tests' settings pick Print2, which prints each page as a picture.</summary>
+        [Fact]
+        public void ViewerPrintButtonPrintsThroughTheInteropPrinter()
+        {
+            string dir = NewDir();
+            var before = PdfFiles();
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(TwoPageReport(dir));
+            var ui = new Ui().Step(() => Ui.Click("Print")).Press("OK")
+                .Step(() => Application.OpenForms.Cast<Form>().First(f => f is frmViewer).Close());
+            ui.Start();
+            designer.Preview();
+            Assert.Null(ui.Failure);
+            string printed = Printed(before, "pdfinfo");
+            Assert.Contains("Pages:           2", printed);
         }
 
         [Fact]
@@ -75,19 +111,28 @@ namespace Tests
         }
 
         [Fact]
+        public void PrintThroughThePrintDialog()
+        {
+            string dir = NewDir();
+            var before = PdfFiles();
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(TwoPageReport(dir));
+            var ui = new Ui().Press("OK");
+            ui.Start();
+            designer.Print(false);
+            Assert.Null(ui.Failure);
+            Assert.Contains("Okno rozwierne", Printed(before));
+        }
+
+        [Fact]
         public void DirectPrintComesOutOfThePdfPrinter()
         {
-            string dir = NewDir(), pdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PDF");
-            DateTime start = DateTime.Now.AddSeconds(-1);
+            string dir = NewDir();
+            var before = PdfFiles();
             frmDesigner designer = NewDesigner();
             designer.LoadReport(TwoPageReport(dir));
             designer.PrintEx(true, 1, "PDF");
-            string printed = null;
-            for (int i = 0; i < 60 && printed == null; i++, Thread.Sleep(500))
-                printed = Directory.Exists(pdfDir) ? Directory.GetFiles(pdfDir).FirstOrDefault(f => File.GetLastWriteTime(f) > start) : null;
-            Assert.NotNull(printed);
-            Thread.Sleep(1000);
-            string text = PdfText(printed);
+            string text = Printed(before);
             Assert.Contains("Okno uchylne", text);
             Assert.Contains("Drzwi", text);
         }

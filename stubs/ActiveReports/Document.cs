@@ -82,9 +82,14 @@ namespace DataDynamics.ActiveReports.Document
             if (BackColor.A > 0)
                 using (Brush b = new SolidBrush(BackColor)) g.FillRectangle(b, r);
             if (ForeColor.A == 0 || string.IsNullOrEmpty(Text)) return;
+            // On pixel surfaces the font is sized in pixels at the page's scale (Mono sizes points
+            // at 96 per inch whatever the surface's resolution); on printers it stays in points.
+            float pixels = Font.SizeInPoints / 72f * map(new RectangleF(0, 0, 1, 1)).Width;
             using (StringFormat f = new StringFormat())
             using (Brush b = new SolidBrush(ForeColor))
-            using (Font font = new Font(Font.FontFamily, Font.SizeInPoints * scale, Font.Style, GraphicsUnit.Point))
+            using (Font font = (g.PageUnit == GraphicsUnit.Pixel || (g.PageUnit == GraphicsUnit.Display && !atPoint)) && pixels > 0
+                ? new Font(Font.FontFamily, pixels, Font.Style, GraphicsUnit.Pixel)
+                : new Font(Font.FontFamily, Font.SizeInPoints * scale, Font.Style, GraphicsUnit.Point))
             {
                 f.Alignment = Alignment == TextAlignment.Center ? StringAlignment.Center : Alignment == TextAlignment.Right ? StringAlignment.Far : StringAlignment.Near;
                 f.LineAlignment = VerticalAlignment == VerticalTextAlignment.Middle ? StringAlignment.Center : VerticalAlignment == VerticalTextAlignment.Bottom ? StringAlignment.Far : StringAlignment.Near;

@@ -261,22 +261,33 @@ namespace DataDynamics.ActiveReports.Interop
                 return dlg.ShowDialog();
         }
 
-        public void StartJob(string name) { m_document.DocumentName = name; m_pages.Clear(); }
+        /// <summary>The job's graphics are there from its start, on its first page.</summary>
+        public void StartJob(string name)
+        {
+            m_document.DocumentName = name;
+            m_pages.Clear();
+            NewPage();
+        }
 
         public void StartPage()
+        {
+            if (m_page == null) NewPage();
+        }
+
+        private void NewPage()
         {
             var size = m_document.DefaultPageSettings.PaperSize;
             m_page = new Bitmap(size.Width * 3 / 2, size.Height * 3 / 2);
             m_page.SetResolution(150, 150);
+            if (Graphics != null) Graphics.Dispose();
             Graphics = Graphics.FromImage(m_page);
             Graphics.Clear(Color.White);
         }
 
         public void EndPage()
         {
-            Graphics.Dispose();
-            Graphics = null;
             m_pages.Add(m_page);
+            m_page = null;
         }
 
         public void EndJob()
@@ -284,8 +295,9 @@ namespace DataDynamics.ActiveReports.Interop
             int index = 0;
             m_document.PrintPage += (s, e) =>
             {
+                e.Graphics.PageUnit = GraphicsUnit.Display;
                 if (index < m_pages.Count)
-                    e.Graphics.DrawImage(m_pages[index++], e.PageSettings.Bounds);
+                    e.Graphics.DrawImage(m_pages[index++], new Rectangle(0, 0, e.PageBounds.Width, e.PageBounds.Height));
                 e.HasMorePages = index < m_pages.Count;
             };
             if (m_pages.Count > 0) m_document.Print();

@@ -63,9 +63,22 @@ namespace Tests
 
         static readonly string PdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PDF");
 
+        /// <summary>Waits until CUPS has no job left, so each print's PDF is written whole.</summary>
+        static void WaitForPrinter()
+        {
+            for (int i = 0; i < 60; i++, Thread.Sleep(500))
+            {
+                var p = Process.Start(new ProcessStartInfo("lpstat", "-o") { RedirectStandardOutput = true, UseShellExecute = false });
+                string jobs = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                if (jobs.Trim() == "") return;
+            }
+        }
+
         /// <summary>The PDF printer's files with their times, before a print.</summary>
         static System.Collections.Generic.Dictionary<string, DateTime> PdfFiles()
         {
+            WaitForPrinter();
             return Directory.Exists(PdfDir) ? Directory.GetFiles(PdfDir).ToDictionary(f => f, File.GetLastWriteTimeUtc) : new System.Collections.Generic.Dictionary<string, DateTime>();
         }
 
@@ -74,9 +87,10 @@ namespace Tests
         {
             string printed = null;
             for (int i = 0; i < 60 && printed == null; i++, Thread.Sleep(500))
-                printed = PdfFiles().FirstOrDefault(f => !before.ContainsKey(f.Key) || before[f.Key] != f.Value).Key;
+                printed = (Directory.Exists(PdfDir) ? Directory.GetFiles(PdfDir) : new string[0])
+                    .FirstOrDefault(f => !before.ContainsKey(f) || before[f] != File.GetLastWriteTimeUtc(f));
             Assert.NotNull(printed);
-            Thread.Sleep(1000);
+            WaitForPrinter();
             return PdfText(printed, tool);
         }
 

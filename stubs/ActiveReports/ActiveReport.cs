@@ -26,7 +26,7 @@ namespace DataDynamics.ActiveReports
         public ParameterCollection Parameters { get; } = new ParameterCollection();
         public FieldCollection Fields { get; } = new FieldCollection();
         public PageSettings PageSettings { get; } = new PageSettings();
-        public DataDynamics.ActiveReports.Document.Document Document { get; private set; } = new DataDynamics.ActiveReports.Document.Document();
+        public DataDynamics.ActiveReports.Document.Document Document { get; } = new DataDynamics.ActiveReports.Document.Document();
         /// <summary>Width of the sections, in inches.</summary>
         public float PrintWidth { get; set; } = 6.5f;
         public object DataSource { get; set; }
@@ -64,8 +64,8 @@ namespace DataDynamics.ActiveReports
 
         public void Run(bool keepLastPage)
         {
-            if (!keepLastPage || Document == null)
-                Document = new DataDynamics.ActiveReports.Document.Document(Document != null ? Document.Name : "");
+            // The same document is filled again, so its printer settings made before the run stay.
+            if (!keepLastPage) Document.Pages.Clear();
             var pager = new Pager(this, Document);
             Render(pager);
             pager.Finish();
@@ -90,7 +90,7 @@ namespace DataDynamics.ActiveReports
                 List<Func<string, object>> records = DataDynamics.ActiveReports.Data.Records.Open(DataSource, DataMember, Fields);
 
                 Section reportHeader = Find<ReportHeader>(), reportFooter = Find<ReportFooter>();
-                sink.SetPageSections(Find<PageHeader>(), Find<PageFooter>(), this);
+                sink.SetPageSections(Find<PageHeader>(), Find<PageFooter>());
                 if (records.Count == 0)
                 {
                     Raise(NoData, "ActiveReport_NoData");
@@ -198,7 +198,7 @@ namespace DataDynamics.ActiveReports
             section.OnFormat();
             CallScript(section.Name + "_Format");
             if (!section.Visible) return null;
-            Band band = new Band { Height = section.Height, Section = section };
+            Band band = new Band { Height = section.Height };
             foreach (ARControl c in section.Controls)
             {
                 if (!c.Visible) continue;

@@ -13,14 +13,13 @@ namespace DataDynamics.ActiveReports
 {
     internal class Band
     {
-        public Section Section;
         public float Height;
         public List<CanvasItem> Items = new List<CanvasItem>();
     }
 
     internal interface IBandSink
     {
-        void SetPageSections(Section pageHeader, Section pageFooter, ActiveReport report);
+        void SetPageSections(Section pageHeader, Section pageFooter);
         void Add(Band band);
     }
 
@@ -28,7 +27,7 @@ namespace DataDynamics.ActiveReports
     internal class BandList : IBandSink
     {
         public readonly List<Band> Bands = new List<Band>();
-        public void SetPageSections(Section pageHeader, Section pageFooter, ActiveReport report) { }
+        public void SetPageSections(Section pageHeader, Section pageFooter) { }
         public void Add(Band band) { if (band != null) Bands.Add(band); }
     }
 
@@ -53,7 +52,7 @@ namespace DataDynamics.ActiveReports
             get { return Settings.PaperHeight - Settings.Margins.Bottom - (m_footer != null && m_footer.Visible ? m_footer.Height : 0); }
         }
 
-        public void SetPageSections(Section pageHeader, Section pageFooter, ActiveReport report)
+        public void SetPageSections(Section pageHeader, Section pageFooter)
         {
             m_header = pageHeader;
             m_footer = pageFooter;

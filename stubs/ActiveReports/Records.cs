@@ -31,20 +31,20 @@ namespace DataDynamics.ActiveReports.Data
             }
             else if (ds is XMLDataSource)
             {
-                foreach (XmlNode node in ((XMLDataSource)ds).SelectRecords())
+                XmlNodeList nodes = ((XMLDataSource)ds).SelectRecords();
+                foreach (XmlNode node in nodes)
                 {
                     XmlNode n = node;
                     records.Add(name => XMLDataSource.Value(n, name));
                 }
-                XmlNode first = records.Count > 0 ? ((XMLDataSource)ds).SelectRecords()[0] : null;
-                if (first != null)
+                // The fields are the first record's attributes and child elements.
+                if (nodes.Count > 0)
                 {
-                    foreach (XmlAttribute a in first.Attributes) fields.Add(a.Name);
-                    foreach (XmlNode c in first.ChildNodes) if (c is XmlElement) fields.Add(c.Name);
+                    foreach (XmlAttribute a in nodes[0].Attributes) fields.Add(a.Name);
+                    foreach (XmlNode c in nodes[0].ChildNodes) if (c is XmlElement) fields.Add(c.Name);
                 }
             }
             return records;
         }
-
     }
 }

@@ -61,7 +61,8 @@ namespace Tests
             return text;
         }
 
-        static readonly string PdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PDF");
+        /// <summary>Where cups-pdf puts the jobs of this user (root in CI): its home's PDF folder.</summary>
+        static readonly string PdfDir = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF");
 
         /// <summary>Waits until CUPS has no job left, so each print's PDF is written whole.</summary>
         static void WaitForPrinter()

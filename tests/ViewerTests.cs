@@ -160,6 +160,13 @@ namespace Tests
             Assert.Equal(88, printer.MarginBottom);
             Assert.True(printer.PaperWidth > 0 && printer.PaperHeight > printer.PaperWidth);
             Assert.Equal(0, printer.GetDevNames);
+            // The page setup scales the live margins by 2.54 before the dialog opens (the dialog
+            // then rounds them through its own units).
+            var ui = new Ui().Press("OK");
+            ui.Start();
+            printer.PrintSetup();
+            Assert.Null(ui.Failure);
+            Assert.InRange(printer.MarginTop, 126, 131);
         }
 
         /// <summary>A minimal EMF: header, one rectangle, end of file.</summary>

@@ -21,6 +21,13 @@ namespace Tests
                 XmlSource(XmlData(dir, "<R Nazwa=\"Okno uchylne\" /><R Nazwa=\"Okno rozwierne\" /><R Nazwa=\"Drzwi\" />")));
         }
 
+        static frmDesigner TwoPageDesigner()
+        {
+            frmDesigner designer = NewDesigner();
+            designer.LoadReport(TwoPageReport(NewDir()));
+            return designer;
+        }
+
         static DataDynamics.ActiveReports.Viewer.Viewer Viewer() { return Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>(); }
 
         [Fact]
@@ -99,10 +106,8 @@ namespace Tests
         [Fact]
         public void ViewerPrintButtonPrintsThroughTheInteropPrinter()
         {
-            string dir = NewDir();
             var before = PdfFiles();
-            frmDesigner designer = NewDesigner();
-            designer.LoadReport(TwoPageReport(dir));
+            frmDesigner designer = TwoPageDesigner();
             var ui = new Ui().Step(() => Ui.Click("Print")).Press("OK")
                 .Step(() => Application.OpenForms.Cast<Form>().First(f => f is frmViewer).Close());
             ui.Start();
@@ -115,9 +120,7 @@ namespace Tests
         [Fact]
         public void PreviewInTheHostsViewerControl()
         {
-            string dir = NewDir();
-            frmDesigner designer = NewDesigner();
-            designer.LoadReport(TwoPageReport(dir));
+            frmDesigner designer = TwoPageDesigner();
             frmViewerCtrl viewer = new frmViewerCtrl();
             viewer.m_modal = false;
             Document doc = (Document)designer.GetPreview(viewer);
@@ -128,10 +131,8 @@ namespace Tests
         [Fact]
         public void PrintThroughThePrintDialog()
         {
-            string dir = NewDir();
             var before = PdfFiles();
-            frmDesigner designer = NewDesigner();
-            designer.LoadReport(TwoPageReport(dir));
+            frmDesigner designer = TwoPageDesigner();
             var ui = new Ui().Press("OK");
             ui.Start();
             designer.Print(false);
@@ -142,10 +143,8 @@ namespace Tests
         [Fact]
         public void DirectPrintComesOutOfThePdfPrinter()
         {
-            string dir = NewDir();
             var before = PdfFiles();
-            frmDesigner designer = NewDesigner();
-            designer.LoadReport(TwoPageReport(dir));
+            frmDesigner designer = TwoPageDesigner();
             designer.PrintEx(true, 1, "PDF");
             string text = Printed(before);
             Assert.Contains("Okno uchylne", text);

@@ -122,26 +122,28 @@ namespace DataDynamics.ActiveReports
         }
 
         /// <summary>
-        /// Every expression of the layout is compiled once the record's fields are known; each
-        /// field whose name is an identifier reads as a dynamic value.
+        /// Every expression of the layout is compiled once the record's fields are known (again
+        /// when the fields change or an expression is new); each field whose name is an
+        /// identifier reads as a dynamic value.
         /// </summary>
         private object EvaluateExpression(string expression)
         {
-            List<string> expressions = new List<string>();
-            foreach (Section s in Sections)
-            {
-                if (s is GroupHeader && ((GroupHeader)s).DataField != null && ((GroupHeader)s).DataField.StartsWith("="))
-                    expressions.Add(((GroupHeader)s).DataField.Substring(1));
-                foreach (ARControl c in s.Controls)
-                    if (c.DataField != null && c.DataField.StartsWith("=")) expressions.Add(c.DataField.Substring(1));
-            }
-            foreach (Field f in Fields)
-                if (!string.IsNullOrEmpty(f.Formula)) expressions.Add(f.Formula);
-            if (!expressions.Contains(expression)) expressions.Add(expression);
             string fieldNames = string.Join(",", Fields.Cast<Field>().Select(f => f.Name));
-            if (m_expressions == null || m_expression_fields != fieldNames)
+            if (m_expressions == null || m_expression_fields != fieldNames || !m_expression_list.Contains(expression))
             {
+                List<string> expressions = new List<string>();
+                foreach (Section s in Sections)
+                {
+                    if (s is GroupHeader && ((GroupHeader)s).DataField != null && ((GroupHeader)s).DataField.StartsWith("="))
+                        expressions.Add(((GroupHeader)s).DataField.Substring(1));
+                    foreach (ARControl c in s.Controls)
+                        if (c.DataField != null && c.DataField.StartsWith("=")) expressions.Add(c.DataField.Substring(1));
+                }
+                foreach (Field f in Fields)
+                    if (!string.IsNullOrEmpty(f.Formula)) expressions.Add(f.Formula);
+                if (!expressions.Contains(expression)) expressions.Add(expression);
                 m_expression_fields = fieldNames;
+                m_expression_list = expressions;
                 StringBuilder src = new StringBuilder("using System;\npublic class ReportExpressions {\n");
                 src.AppendLine("public DataDynamics.ActiveReports.ActiveReport rpt;");
                 foreach (Field f in Fields)
@@ -153,13 +155,10 @@ namespace DataDynamics.ActiveReports
                 m_expressions = Instantiate(src.ToString(), "ReportExpressions", new List<string>());
                 if (m_expressions == null) return null;
                 m_expressions.GetType().GetField("rpt").SetValue(m_expressions, this);
-                m_expression_list = expressions;
             }
-            int index = m_expression_list.IndexOf(expression);
-            if (m_expressions == null || index < 0) return null;
             try
             {
-                return m_expressions.GetType().GetMethod("E" + index).Invoke(m_expressions, null);
+                return m_expressions.GetType().GetMethod("E" + m_expression_list.IndexOf(expression)).Invoke(m_expressions, null);
             }
             catch (TargetInvocationException)
             {

@@ -4,9 +4,9 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build tests/Tests.csproj -nologo -v q
-# The tests run in the runner's own domain: unloading a test domain runs the finalizer of
-# PriveZa's kept reference Graphics, which crashes libgdiplus now and then. The runner is copied
-# so that it reads the tests' App.config as its own.
+# The tests run in the runner's own domain: unloading a test domain runs the finalizers of the
+# Graphics still alive, and libgdiplus crashed in one now and then. The runner is copied so that
+# it reads the tests' App.config as its own.
 rm -rf tests/bin/runner tests/bin/results.xml
 cp -r "$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')xunit.runner.console/2.9.3/tools/net472" tests/bin/runner
 cp tests/bin/Debug/Tests.dll.config tests/bin/runner/xunit.console.exe.config

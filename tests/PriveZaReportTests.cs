@@ -62,6 +62,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ZoomScalesASubReportsWindowsOnce()
+        {
+            string dir = NewDir();
+            string tag = "WHOkno" + CallStatic(typeof(frmDesigner), "SerializeObjectToString", new WHOkno(null, null) { Zoom = true });
+            Rpx(dir, "sub.rpx", "<Section Type=\"Detail\" Name=\"SubDetail\" Height=\"1\">"
+                + "<Control Type=\"AR.Picture\" Name=\"Okno\" Left=\"0\" Top=\"0\" Width=\"1\" Height=\"0.25\" Tag=\"" + tag + "\" /></Section>");
+            string main = Rpx(dir, "main.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"1\">"
+                + "<Control Type=\"AR.SubReport\" Name=\"Sub1\" Left=\"0\" Top=\"0\" Width=\"3\" Height=\"1\" ReportName=\"sub.rpx\" /></Section>");
+            frmDesigner designer = NewDesigner();
+            designer.SetZoom(2);
+            Assert.True(designer.LoadReport(main));
+            var sub = (SubReport)designer.m_last_rpt.Sections["Detail"].Controls["Sub1"];
+            Assert.Equal(0.5f, sub.Report.Sections["SubDetail"].Controls["Okno"].Height, 3);
+        }
+
+        [Fact]
         public void PreparedReportCountsItsPages()
         {
             string dir = NewDir();
@@ -103,6 +119,10 @@ namespace Tests
             string dir = NewDir();
             string png = Path.Combine(dir, "logo.png");
             new Bitmap(4, 4).Save(png);
+            // A note's saved properties that name a type no such property holds.
+            var other = new MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(other,
+                new System.Collections.Specialized.ListDictionary { { "Tag", new System.Collections.ArrayList() } });
             string path = Rpx(dir, "legacy.rpx",
                 "<Section Type=\"GroupHeader\" Name=\"GH\" DataField=\"A,B\" Height=\"0.25\">"
                 + Field("L", "", 0, "AR.Label", "Caption=\"Napis\"") + "</Section>"
@@ -110,7 +130,8 @@ namespace Tests
                 + Field("Simple", "=Nazwa") + Field("Cmp", "=A=1 &amp;&amp; B!=2 &amp;&amp; C&lt;=3")
                 + "<Control Type=\"AR.Picture\" Name=\"Logo\" Tag=\"reload=logo.png\" />"
                 + "<Control Type=\"AR.Picture\" Name=\"Okno\" Tag=\"WHOkno\" />"
-                + "<Control Type=\"AR.RichTextBox\" Name=\"Note\" Tag=\"WHNotatka\" /></Section>");
+                + "<Control Type=\"AR.RichTextBox\" Name=\"Note\" Tag=\"WHNotatka\" />"
+                + "<Control Type=\"AR.RichTextBox\" Name=\"Other\" Tag=\"WHNotatka" + Convert.ToBase64String(other.ToArray()) + "\" /></Section>");
             frmDesigner designer = NewDesigner();
             Assert.True(designer.LoadReport(path));
             ActiveReport rpt = designer.m_last_rpt;
@@ -125,6 +146,9 @@ namespace Tests
             Assert.StartsWith("#WHOknoInst", (string)detail["Okno"].Tag);
             Assert.StartsWith("#WHNotatkaInst", (string)detail["Note"].Tag);
             Assert.Equal("Note", ((DataDynamics.ActiveReports.RichTextBox)detail["Note"]).RTF);
+            var note = (WHNotatka)typeof(frmDesigner).GetMethod("GetWHNotatka", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(designer, new object[] { detail["Other"] });
+            Assert.Null(note.Tag);
         }
 
         [Fact]
@@ -156,25 +180,34 @@ namespace Tests
             Rpx(dir, "lines.rpx", "<Section Type=\"Detail\" Name=\"LineDetail\" Height=\"0.25\">" + Field("Line", "Line") + "</Section>");
             string main = Rpx(dir, "main.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.5\">" + Field("Name", "Name")
                 + "<Control Type=\"AR.SubReport\" Name=\"Lines\" Left=\"0\" Top=\"0.25\" Width=\"3\" Height=\"0.25\" ReportName=\"lines.rpx\" /></Section>");
+            // Dates are filtered alike in every culture.
+            DateTime day = new DateTime(2026, 12, 14);
             DataTable parents = new DataTable();
             parents.Columns.Add("Id", typeof(int));
             parents.Columns.Add("Name", typeof(string));
-            parents.Rows.Add(1, "first");
-            parents.Rows.Add(2, "second");
-            parents.Rows.Add(3, "empty");
+            parents.Columns.Add("Day", typeof(DateTime));
+            parents.Rows.Add(1, "first", day);
+            parents.Rows.Add(2, "second", day);
+            parents.Rows.Add(3, "empty", day);
             DataTable lines = new DataTable();
             lines.Columns.Add("Id", typeof(int));
             lines.Columns.Add("Line", typeof(string));
-            lines.Rows.Add(1, "1a");
-            lines.Rows.Add(2, "2a");
-            lines.Rows.Add(1, "1b");
-            lines.ExtendedProperties["FilterFields"] = "Id";
+            lines.Columns.Add("Day", typeof(DateTime));
+            lines.Rows.Add(1, "1a", day);
+            lines.Rows.Add(2, "2a", day);
+            lines.Rows.Add(1, "1b", day);
+            lines.Rows.Add(1, "1c", day.AddDays(1));
+            lines.ExtendedProperties["FilterFields"] = "Id,Day";
 
             frmDesigner designer = NewDesigner();
             Assert.True(designer.LoadReport(main));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
             designer.m_last_rpt.DataSource = parents;
             ((SubReport)designer.m_last_rpt.Sections["Detail"].Controls["Lines"]).Report.DataSource = new DataView(lines);
-            var texts = Texts(Load(designer.GetDocumentData(true)));
+            System.Collections.Generic.List<string> texts;
+            try { texts = Texts(Load(designer.GetDocumentData(true))); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             Assert.Equal(new[] { "first", "1a", "1b", "second", "2a", "empty" }, texts.ToArray());
         }
 
@@ -184,7 +217,8 @@ namespace Tests
             string dir = NewDir();
             string path = Rpx(dir, "script.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.3\">" + Field("Nazwa", "Nazwa") + "</Section>",
                 XmlSource(XmlData(dir, Records)) + "<Parameters><Parameter Key=\"SrcDoc\" Value=\"\" /></Parameters>",
-                "public void ActiveReport_ReportStart() { SetDataObject(\"started:\" + main_report_path + (GetDocument() != null ? new StreamReader(GetXMLStream()).ReadToEnd() : \"\")); }\n"
+                "public void ActiveReport_ReportStart() { Recordset.Add(\"Licznik\"); Recordset[\"Licznik\"].Value = \"L\";"
+                + " SetDataObject(\"started:\" + Recordset[\"Licznik\"].Value + \":\" + main_report_path + (GetDocument() != null ? new StreamReader(GetXMLStream()).ReadToEnd() : \"\")); }\n"
                 + "public void Detail_Format() { rpt.Sections[\"Detail\"].Controls[\"Nazwa\"].Visible = (string)Recordset[\"Nazwa\"].Value != \"Drzwi\"; }");
             File.WriteAllText(Path.Combine(dir, "documents.xml"), "<Documents><Document srcdoc=\"7\"><Pozycja srcdoc=\"7\" /></Document></Documents>");
             Environment.SetEnvironmentVariable("WHOKNA_DOCUMENTS", Path.Combine(dir, "documents.xml"));
@@ -192,7 +226,7 @@ namespace Tests
             designer.LoadReport(path);
             designer.SetParameter("SrcDoc", "7");
             var texts = Texts(Load(designer.GetDocumentData(true)));
-            Assert.Equal("started:" + dir + "<Document srcdoc=\"7\">\n  <Pozycja srcdoc=\"7\" />\n</Document>", ((string)designer.DataObject).Replace("\r", ""));
+            Assert.Equal("started:L:" + dir + "<Document srcdoc=\"7\">\n  <Pozycja srcdoc=\"7\" />\n</Document>", ((string)designer.DataObject).Replace("\r", ""));
             Assert.Equal(new[] { "Okno uchylne", "Okno rozwierne" }, texts.ToArray());
         }
     }

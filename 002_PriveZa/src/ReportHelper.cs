@@ -301,13 +301,14 @@ public WHOkna.IOknaDocument GetDocument() { return (WHOkna.IOknaDocument)report_
 			if (val == null) return null;
 			switch (val.GetType().ToString()) {
 				case "System.Double":
-					filterParam = filterParam + col + "=" + val.ToString();
+					filterParam = filterParam + col + "=" + ((double)val).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					break;
 				case "System.Int32":
 					filterParam = filterParam + col + "=" + val.ToString();
 					break;
 				case "System.DateTime":
-					filterParam = filterParam + col + "=#" + val.ToString() + "#";
+					// The filter syntax reads dates and numbers in the invariant culture.
+					filterParam = filterParam + col + "=#" + ((DateTime)val).ToString(System.Globalization.CultureInfo.InvariantCulture) + "#";
 					break;
 				case "System.Boolean":
 					filterParam = filterParam + col + "=" + ((bool)val ? 1 : 0);

@@ -205,4 +205,30 @@ namespace PriveZa
         }
     }
 
+    /// <summary>
+    /// Edits a PointF as the text "x, y", read and written as SizeFConverter reads and writes a
+    /// SizeF.
+    /// </summary>
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public class PointFConverter : TypeConverter
+    {
+        static readonly System.Drawing.SizeFConverter s_size = new System.Drawing.SizeFConverter();
+
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return s_size.CanConvertFrom(context, sourceType);
+        }
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            System.Drawing.SizeF s = (System.Drawing.SizeF)s_size.ConvertFrom(context, culture, value);
+            return new System.Drawing.PointF(s.Width, s.Height);
+        }
+        public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
+        {
+            if (value is System.Drawing.PointF)
+                value = new System.Drawing.SizeF(((System.Drawing.PointF)value).X, ((System.Drawing.PointF)value).Y);
+            return s_size.ConvertTo(context, culture, value, destinationType);
+        }
+    }
+
 }

@@ -419,11 +419,13 @@ namespace PriveZa
             if (image != null)
             {
               int wgrx = image.Height;
+              // Drawn here, the metafile becomes the picture; a queued drawing leaves it unused.
               if (m_fake == null)
               {
-                parent.Image = null;
+                parent.Image = image;
               }
-              image.Dispose();
+              else
+                image.Dispose();
             }
           }
           catch (Exception )
@@ -603,7 +605,7 @@ namespace PriveZa
     }
 
     [System.ComponentModel.Category("Layout")]
-    [System.ComponentModel.TypeConverter("System.Drawing.PointConverter")]
+    [System.ComponentModel.TypeConverter("PriveZa.PointFConverter")]
     [PokazujAttr()]
     virtual public PointF Location
     {
@@ -614,7 +616,7 @@ namespace PriveZa
     }
 
     [System.ComponentModel.Category("Layout")]
-    [System.ComponentModel.TypeConverter("System.Drawing.PointConverter")]
+    [System.ComponentModel.TypeConverter("System.Drawing.SizeFConverter")]
     [PokazujAttr()]
     virtual public SizeF Size
     {

@@ -247,6 +247,7 @@ namespace PriveZa
 
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new
                         System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                formatter.Binder = new SavedPropertiesBinder();
                 System.Collections.Specialized.ListDictionary ht = (System.Collections.Specialized.ListDictionary)formatter.Deserialize(memoryStream);
 
                 if (ht != null)
@@ -263,6 +264,25 @@ namespace PriveZa
             finally
             {
                 if (memoryStream != null) memoryStream.Close();
+            }
+        }
+
+        /// <summary>
+        /// Lets the formatter build only the types that the saved properties hold; a tag that names
+        /// any other type is refused, and the object keeps its defaults.
+        /// </summary>
+        sealed class SavedPropertiesBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            static readonly string[] s_types = {
+                "System.Collections.Specialized.ListDictionary", "System.Collections.Specialized.ListDictionary+DictionaryNode",
+                "System.Collections.Hashtable", "System.Drawing.Font", "System.Drawing.FontStyle", "System.Drawing.GraphicsUnit",
+                "PriveZa.ERodzajWym", "PriveZa.ESposobKolorowania", "PriveZa.ERodzajNotatki", "DataDynamics.ActiveReports.Document.PenStyles" };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (Array.IndexOf(s_types, typeName) < 0)
+                    throw new System.Runtime.Serialization.SerializationException(typeName);
+                return null;
             }
         }
 
@@ -516,9 +536,11 @@ namespace PriveZa
                                     if (ret == false)
                                         ret = LoadLayout(sr.Report, "..\\Sub\\" + filename, true);
                                 }
+                                // A loaded layout was set up by LoadLayout already.
                                 if (ret == true)
                                     LoadSubreports(sr.Report, Designer);
-                                InitCustomControlsFromTag(sr.Report);
+                                else
+                                    InitCustomControlsFromTag(sr.Report);
                                 sr.Report.ShowParameterUI = false;
                             }
                     }
@@ -830,10 +852,11 @@ namespace PriveZa
                     m_ref_hdc = m_ref_dc.GetHdc();
                 }
 
+                // The reports hold the viewer's window, which the run hands its pages to.
                 if (rep_processed != null)
-                    rep_processed.UserData = viewer;
+                    rep_processed.UserData = viewer != null ? viewer.Parent : null;
                 foreach (Tuple<string, ActiveReport> tup in m_loaded_reports)
-                    tup.Item2.UserData = viewer;
+                    tup.Item2.UserData = viewer != null ? viewer.Parent : null;
 
                 if (viewer != null)
                 {
@@ -1177,6 +1200,7 @@ namespace PriveZa
                     np.Key = name;
                     np.Value = val as string;
                     m_last_rpt.Parameters.Add(np);
+                    return true;
                 }
                 else if (p != null)
                 {

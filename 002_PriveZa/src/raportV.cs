@@ -46,7 +46,7 @@ namespace PriveZa {
 					m_report.Fields[m_fieldname].Value = value;
 
 					FetchEventHandler fd = FetchEventHandler.GetHandler(m_report);
-					if( fd != null ) fd.additional_fields.SetValue(m_fieldname,value);
+					if( fd != null ) fd.additional_fields.SetValue(m_fieldname.ToLower(),value);
 				}
 			}
 		}

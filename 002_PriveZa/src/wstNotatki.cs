@@ -56,7 +56,7 @@ namespace PriveZa
 				CanShrink          = src.CanShrink;
 				Multiline          = src.Multiline;
 				Visible            = src.Visible;
-				DataField          = src.DataField;
+				DataField          = src.m_DataField;
 				DocumentField      = src.DocumentField;
 				Tag                = src.Tag;
 				Name               = src.Name;
@@ -269,7 +269,7 @@ namespace PriveZa
 
 
 		[Category( "Layout" ),
-		TypeConverter( "System.Drawing.PointConverter" ),
+		TypeConverter( "PriveZa.PointFConverter" ),
 		PokazujAttr
 		]
 		public virtual PointF Location
@@ -292,7 +292,7 @@ namespace PriveZa
 		}
 
 		[Category( "Layout" ),
-		TypeConverter( "System.Drawing.PointConverter" ),
+		TypeConverter( "System.Drawing.SizeFConverter" ),
 		PokazujAttr
 		]
 		public virtual SizeF Size

@@ -64,17 +64,23 @@ namespace Tests
         [Fact]
         public void WindowAndNoteToolsAreSavedAndLoadBack()
         {
-            string dir = NewDir(), file = Path.Combine(dir, "new.rpx");
+            string dir = NewDir(), file = Path.Combine(dir, "new.rpx"), copy = Path.Combine(dir, "copy.rpx");
             frmDesigner designer = NewDesigner();
             Show(designer, new Ui()
+                .Step(() => MenuClick("New"))
                 .Step(() => Place("ActiveReports 6", "TextBox", 10))
                 .Step(() => Place("WH Okna", "Okno", 150))
                 .Step(() => ((WHOkno)Ui.Find<PropertyGrid>().SelectedObject).DataField = "Guid")
                 .Step(() => Place("WH Okna", "Notatka", 300))
                 .Step(() => ((WHNotatka)Ui.Find<PropertyGrid>().SelectedObject).RodzajNotatki = ERodzajNotatki.eDokument)
-                .Step(() => MenuClick("Save As...")).Path(file));
+                // A new report (File, New) previewed still has no file: Save asks for one.
+                .Step(() => Ui.Click("Preview"))
+                .Step(() => Application.OpenForms.Cast<Form>().First(f => f is frmViewer).Close())
+                .Step(() => MenuClick("Save")).Path(file)
+                .Step(() => MenuClick("Save As...")).Path(copy));
+            Assert.True(File.Exists(file) && File.Exists(copy));
             frmDesigner loader = NewDesigner();
-            Assert.True(loader.LoadReport(file));
+            Assert.True(loader.LoadReport(copy));
             var controls = loader.m_last_rpt.Sections["Detail"].Controls.Cast<ARControl>().ToList();
             Assert.Single(controls.OfType<DataDynamics.ActiveReports.TextBox>());
             Assert.Equal("Guid", ((WHOkno)Wrapper(loader, "GetWHOkno", controls.OfType<Picture>().Single())).DataField);
@@ -84,36 +90,55 @@ namespace Tests
         [Fact]
         public void OpenShowsSubReportTabsAndPreviews()
         {
-            string dir = NewDir();
-            Rpx(dir, "sub.rpx", "<Section Type=\"Detail\" Name=\"SubDetail\" Height=\"0.25\">" + Field("Nr", "Nr") + "</Section>");
+            // The sub-report lies in a sibling folder whose name starts with the main folder's.
+            string dir = Path.Combine(NewDir(), "rep"), subDir = dir + "2";
+            Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(subDir);
+            string sub = Rpx(subDir, "sub.rpx", "<Section Type=\"Detail\" Name=\"SubDetail\" Height=\"0.25\">" + Field("Nr", "Nr") + "</Section>");
             string main = Rpx(dir, "main.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.6\">" + Field("Nazwa", "Nazwa")
-                + "<Control Type=\"AR.SubReport\" Name=\"Sub1\" Left=\"0\" Top=\"0.3\" Width=\"3\" Height=\"0.25\" ReportName=\"sub.rpx\" /></Section>",
-                XmlSource(XmlData(dir, "<R Nazwa=\"Okno uchylne\" />")));
+                + "<Control Type=\"AR.SubReport\" Name=\"Sub1\" Left=\"0\" Top=\"0.3\" Width=\"3\" Height=\"0.25\" ReportName=\"" + sub + "\" />"
+                + "<Control Type=\"AR.Picture\" Name=\"Okno1\" Left=\"4\" Top=\"0\" Width=\"1\" Height=\"0.5\" Tag=\"WHOkno\" /></Section>",
+                XmlSource(XmlData(dir, "<R Nazwa=\"Okno uchylne\" Obrazek=\"A-100\" />")));
             string[] tabs = null, previewed = null;
+            int pictures = 0;
             frmDesigner designer = NewDesigner();
             Show(designer, new Ui()
                 .Step(() => MenuClick("Open...")).Path(main)
                 .Step(() => tabs = Ui.Find<TabControl>().TabPages.Cast<TabPage>().Select(t => t.Text).ToArray())
                 .Step(() => Ui.Click("Preview"))
-                .Step(() => { previewed = Texts(Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>().Document).ToArray(); Application.OpenForms.Cast<Form>().First(f => f is frmViewer).Close(); })
+                .Step(() =>
+                {
+                    var doc = Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>().Document;
+                    previewed = Texts(doc).ToArray();
+                    pictures = doc.Pages[0].CanvasItems.OfType<DataDynamics.ActiveReports.Document.DrawImageItem>().Count();
+                    Application.OpenForms.Cast<Form>().First(f => f is frmViewer).Close();
+                })
                 .Step(() => Assert.True(designer.SaveReport())));
             Assert.Equal(new[] { "Main report", "Sub1" }, tabs);
             Assert.Contains("Okno uchylne", previewed);
+            // The window drawn for the preview is its picture's image.
+            Assert.Equal(1, pictures);
+            Assert.Contains("ReportName=\"" + sub + "\"", File.ReadAllText(main));
             Assert.True(NewDesigner().LoadReport(main));
         }
 
         [Fact]
         public void LockedControlsCannotBeDeleted()
         {
-            int locked = -1, unlocked = -1;
+            int locked = -1, mixed = -1, unlocked = -1;
             frmDesigner designer = NewDesigner();
             designer.CanEditLocked = true;
-            Func<int> count = () => Designer().Report.Sections["Detail"].Controls.Count;
+            Func<ControlCollection> controls = () => Designer().Report.Sections["Detail"].Controls;
             Show(designer, new Ui()
                 .Step(() => Place("ActiveReports 6", "TextBox", 10))
-                .Step(() => { Ui.Click("Lock"); Ui.Click("Delete"); locked = count(); })
-                .Step(() => { Ui.Click("Unlock"); Ui.Click("Delete"); unlocked = count(); }));
+                .Step(() => { Ui.Click("Lock"); Ui.Click("Delete"); locked = controls().Count; })
+                // A section takes no lock; a selection with a locked control first is not deleted.
+                .Step(() => { Designer().Selection.Select(Designer().Report.Sections["Detail"]); Ui.Click("Lock"); })
+                .Step(() => Place("ActiveReports 6", "TextBox", 150))
+                .Step(() => { Designer().Selection.Select(controls()[0]); Designer().Selection.Select(controls()[1], true); Ui.Click("Delete"); mixed = controls().Count; })
+                .Step(() => { Ui.Click("Unlock"); Ui.Click("Delete"); unlocked = controls().Count; }));
             Assert.Equal(1, locked);
+            Assert.Equal(2, mixed);
             Assert.Equal(0, unlocked);
         }
 
@@ -127,6 +152,18 @@ namespace Tests
             Assert.Equal("według typu", new KoloryConverter().ConvertTo(null, null, ESposobKolorowania.eWgTypu, typeof(string)));
             Assert.Equal("Notatka pozycji", new RodzajNotatkiConverter().ConvertTo(null, null, ERodzajNotatki.ePozycja, typeof(string)));
             Assert.Equal(ERodzajNotatki.ePozycja, new RodzajNotatkiConverter().ConvertFrom(null, null, "nic"));
+            // Location and Size are edited as text in the grid.
+            var note = new WHNotatka(new DataDynamics.ActiveReports.RichTextBox(), null);
+            var okno = new WHOkno(new Picture(), null);
+            foreach (object o in new object[] { note, okno })
+            {
+                var props = System.ComponentModel.TypeDescriptor.GetProperties(o);
+                props["Location"].SetValue(o, props["Location"].Converter.ConvertFromInvariantString("1.5, 2"));
+                props["Size"].SetValue(o, props["Size"].Converter.ConvertFromInvariantString("3, 0.25"));
+            }
+            Assert.Equal(new System.Drawing.PointF(1.5f, 2f), note.Location);
+            Assert.Equal(new System.Drawing.SizeF(3f, 0.25f), okno.Size);
+            Assert.Equal("1.5, 2", System.ComponentModel.TypeDescriptor.GetProperties(okno)["Location"].Converter.ConvertToInvariantString(okno.Location));
         }
     }
 }

@@ -144,7 +144,7 @@ namespace PriveZa {
         void arDesigner_LayoutChanging(object sender, LayoutChangingArgs e) {
             if (e.Type == LayoutChangeType.Drag || e.Type == LayoutChangeType.Properties || e.Type == LayoutChangeType.Add || e.Type == LayoutChangeType.Delete) {
                 foreach(object o in arDesigner.Selection)
-                    e.AllowChange = !m_locked_controls.Exists((item) => { return item == o; });
+                    e.AllowChange &= !m_locked_controls.Exists((item) => { return item == o; });
                 // An allowed delete of a subreport also removes the tab whose file name equals its
                 // ReportName.
                 if (e.AllowChange && e.Type == LayoutChangeType.Delete)
@@ -245,10 +245,12 @@ namespace PriveZa {
         /// <summary>
         /// Saves every tab; the first tab is the main report. Save As prompts only once, for the
         /// first tab that has a report, and any tab without a file name always prompts. Cancelling
-        /// a dialog returns false at once, and tabs written before that stay written.
+        /// a dialog returns false at once, and tabs written before that stay written. A tab that
+        /// can't be serialized is not written and stays dirty, and the method returns false.
         /// </summary>
         internal bool SaveReport(bool save_as) {
             try {
+                bool saved = true;
                 // Stores the current tab's dirty flag in its CSubReports before the tabs are
                 // walked.
                 UpdateCurrentLayout();
@@ -278,11 +280,12 @@ namespace PriveZa {
                         MemoryStream ms = new MemoryStream();
                         if (SaveLayout(sub.m_report, ms, false) && ms.Length > 0) {
                             ms.Position = 0;
-                            FileStream f = new FileStream(pathname, FileMode.Create);
-                            ms.CopyTo(f);
-                            f.Close();
+                            using (FileStream f = new FileStream(pathname, FileMode.Create))
+                                ms.CopyTo(f);
+                            sub.m_dirty = false;
                         }
-                        sub.m_dirty = false;
+                        else
+                            saved = false;
                     }
                 }
                 // SaveLayout cleared the window images, so the windows of the report now in the
@@ -292,7 +295,7 @@ namespace PriveZa {
                     arDesigner.IsDirty = false;
                     RenderOkna(arDesigner.Report);
                 }
-                return true;
+                return saved;
             }
             catch (Exception ex) {
                 // Errors are shown only while the form is visible; the method returns false either
@@ -468,6 +471,7 @@ namespace PriveZa {
         /// changed in place, not copies.
         /// </summary>
         internal bool SaveLayout(ActiveReport report, Stream stream, bool closeStream) {
+            bool saved = false;
             ReportInfo info = new ReportInfo();
             info.Tag = report.UserData;
             try {
@@ -493,11 +497,13 @@ namespace PriveZa {
                         if (control.GetType().Equals(typeof(SubReport))) {
                             SubReport sub = (SubReport)control;
                             string subDir = sub.ReportName.ToLower();
+                            string mainDir = m_report_runtime.m_main_report_path.ToLower().TrimEnd('\\', '/');
                             // A rooted subreport path inside the main report folder becomes
                             // relative, and the whole name is lowercased. With main path C:\Rep
-                            // and ReportName C:\Rep\Sub\A.rpx, the stored name is .\sub\a.rpx.
-                            if (Path.IsPathRooted(subDir) && subDir.StartsWith(m_report_runtime.m_main_report_path.ToLower()))
-                                sub.ReportName = subDir.Replace(m_report_runtime.m_main_report_path.ToLower(), ".");
+                            // and ReportName C:\Rep\Sub\A.rpx, the stored name is .\sub\a.rpx;
+                            // C:\Rep2\A.rpx, or any path while the main path is empty, stays.
+                            if (Path.IsPathRooted(subDir) && mainDir.Length > 0 && (subDir.StartsWith(mainDir + "\\") || subDir.StartsWith(mainDir + "/")))
+                                sub.ReportName = "." + subDir.Substring(mainDir.Length);
                         }
                         // Locked controls are stored as (section name, control name) pairs in
                         // ReportInfo and taken out of m_locked_controls.
@@ -514,7 +520,8 @@ namespace PriveZa {
                 // only when SaveHelper succeeds, so a failed write leaves the caller's stream as
                 // it was.
                 MemoryStream tmp = new MemoryStream();
-                if (SaveHelper(report, tmp)) {
+                saved = SaveHelper(report, tmp);
+                if (saved) {
                     tmp.Position = 0;
                     stream.SetLength(0);
                     tmp.CopyTo(stream);
@@ -524,10 +531,13 @@ namespace PriveZa {
                 // revert custom okna if applicable as serialized custom class has no reference
                 m_report_runtime.InitCustomControlsFromTag(report);
             }
-            catch (Exception) {
+            catch (Exception e) {
+                // The custom controls converted before the failure are made again from their tags.
+                MessageBox.Show(frmDesigner.BuildMessage(e));
+                m_report_runtime.InitCustomControlsFromTag(report);
                 return false;
             }
-            return true;
+            return saved;
         }
 
         /// <summary>
@@ -569,9 +579,8 @@ namespace PriveZa {
                                 MemoryStream ms = new MemoryStream();
                                 if (SaveLayout(sub.m_report, ms, false)) {
                                     ms.Position = 0;
-                                    FileStream f = new FileStream(old_name, FileMode.Create);
-                                    ms.CopyTo(f);
-                                    f.Close();
+                                    using (FileStream f = new FileStream(old_name, FileMode.Create))
+                                        ms.CopyTo(f);
                                 }
                             }
                             catch (Exception e) {
@@ -731,12 +740,13 @@ namespace PriveZa {
         private void OnItemLock(object sender, EventArgs e) {
             int count = arDesigner.Selection.Count;
             for (int i = 0; i < count; i++) {
-                ARControl ctrl = (ARControl)arDesigner.Selection[i];
+                // Sections and the report itself are not locked.
+                ARControl ctrl = arDesigner.Selection[i] as ARControl;
                 bool found = false;
                 foreach (ARControl v in m_locked_controls)
                     if (v == ctrl)
                         found = true;
-                if (!found)
+                if (!found && ctrl != null)
                     m_locked_controls.Add(ctrl);
             }
         }
@@ -744,7 +754,7 @@ namespace PriveZa {
         private void OnItemUnlock(object sender, EventArgs e) {
             int count = arDesigner.Selection.Count;
             for (int i = 0; i < count; i++) {
-                ARControl ctrl = (ARControl)arDesigner.Selection[i];
+                ARControl ctrl = arDesigner.Selection[i] as ARControl;
                 if (ctrl != null && m_locked_controls.Exists((item) => { return item == ctrl; }))
                     m_locked_controls.Remove(ctrl);
             }
@@ -774,10 +784,12 @@ namespace PriveZa {
                 ms.Close();
                 ms.Dispose();
                 report.NoData += m_report_runtime.rpt_NoData;
-                // A tab with no file name gets a key from the copy's hash code.
-                if (sub.m_fileName == null)
-                    sub.m_fileName = report.GetHashCode().ToString();
-                dict[sub.m_fileName] = report;
+                // A tab with no file name gets a key from the copy's hash code; the tab itself
+                // keeps no file name, so saving it still asks for one.
+                string key = sub.m_fileName;
+                if (key == null)
+                    key = report.GetHashCode().ToString();
+                dict[key] = report;
             }
             m_report_runtime.SetSubreports(rpt, dict);
             m_report_runtime.m_loaded_reports.Clear();

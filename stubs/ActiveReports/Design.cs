@@ -1,8 +1,9 @@
 // Stand-in for the ActiveReports 6 end-user designer controls (DataDynamics.ActiveReports.Design):
-// a plain designer that draws the report's sections and controls, selects with the mouse, moves
-// the selection by dragging, deletes it with the Delete key, and places the toolbox's selected
-// item into the clicked section; a toolbox (IToolboxService) with categories; a report explorer
-// listing the sections and controls; and the designer's tool strips.
+// a plain designer that draws the report's sections and controls, selects with the mouse
+// (Ctrl+click adds to the selection), moves the selection by dragging, deletes it with the Delete
+// key, and places the toolbox's selected item into the clicked section; a toolbox
+// (IToolboxService) with categories; a report explorer listing the sections and controls; and the
+// designer's tool strips.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,6 +54,13 @@ namespace DataDynamics.ActiveReports.Design
         public object this[int index] { get { return m_items[index]; } }
         public void Clear() { m_items.Clear(); if (Changed != null) Changed(); }
         public void Select(object o) { m_items.Clear(); if (o != null) m_items.Add(o); if (Changed != null) Changed(); }
+        /// <summary>With continuous, the object joins the selection (a Ctrl+click).</summary>
+        public void Select(object o, bool continuous)
+        {
+            if (!continuous) { Select(o); return; }
+            if (o != null && !m_items.Contains(o)) m_items.Add(o);
+            if (Changed != null) Changed();
+        }
         public IEnumerator GetEnumerator() { return m_items.ToArray().GetEnumerator(); }
     }
 
@@ -170,7 +178,7 @@ namespace DataDynamics.ActiveReports.Design
                 return;
             }
             ARControl hit = section.Controls.Cast<ARControl>().LastOrDefault(c => c.Bounds.Contains(e.X / scale, y / scale));
-            Selection.Select(hit != null ? (object)hit : section);
+            Selection.Select(hit != null ? (object)hit : section, hit != null && (ModifierKeys & Keys.Control) != 0);
             m_drag_start = e.Location;
             m_dragging = hit != null;
         }

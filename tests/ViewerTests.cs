@@ -159,9 +159,15 @@ namespace Tests
             Assert.Equal(88, printer.MarginBottom);
             Assert.True(printer.PaperWidth > 0 && printer.PaperHeight > printer.PaperWidth);
             Assert.Equal(0, printer.GetDevNames);
-            // The page setup scales the live margins by 2.54 before the dialog opens (the dialog
-            // then rounds them through its own units).
-            var ui = new Ui().Press("OK");
+            // A cancelled page setup leaves the margins as they were.
+            var ui = new Ui().Press("Cancel");
+            ui.Start();
+            printer.PrintSetup();
+            Assert.Null(ui.Failure);
+            Assert.Equal(50, printer.MarginTop);
+            // The page setup scales the margins by 2.54 before the dialog opens (the dialog then
+            // rounds them through its own units), and OK keeps what the dialog gives.
+            ui = new Ui().Press("OK");
             ui.Start();
             printer.PrintSetup();
             Assert.Null(ui.Failure);
@@ -190,8 +196,16 @@ namespace Tests
             Document doc = designer.GetDocument();
             Assert.Equal(3, doc.Pages.Count);
             Assert.IsType<WHPage>(doc.Pages[0]);
-            Assert.Equal(2, doc.Pages[0].CanvasItems.OfType<DrawImageItem>().Count());
+            var images = doc.Pages[0].CanvasItems.OfType<DrawImageItem>().ToList();
+            Assert.Equal(2, images.Count);
+            // The second host picture stays inside the right margin.
+            Assert.True(images[1].Bounds.Right <= doc.Pages[0].Width - doc.Pages[0].Margins.Right + 0.001f);
             Assert.Equal("Okno uchylne", Texts(doc.Pages[1])[0]);
+            // A page whose data is no metafile gives its guard back for the next page.
+            designer.AddPage(new byte[] { 1, 2, 3 }, null);
+            var mutex = (Mutex)typeof(frmDesigner).Assembly.GetType("PriveZa.ODTransExt")
+                .GetField("s_mutex", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            Assert.True(System.Threading.Tasks.Task.Run(() => { bool free = mutex.WaitOne(2000); if (free) mutex.ReleaseMutex(); return free; }).Result);
         }
     }
 }

@@ -14,6 +14,7 @@ namespace PriveZa
 	{
 		internal PrintDocument s_print_doc;
 		internal bool s_print_doc_initialized;
+		private System.Drawing.Graphics m_dc_graphics;
 
 		public Printer()
 		{
@@ -59,22 +60,24 @@ namespace PriveZa
 		{
 			// The handle is cast to int, so on a 64-bit process a handle above the int range would
 			// throw.
-			return s_print_doc.PrinterSettings.CreateMeasurementGraphics().GetHdc().ToInt32();
+			m_dc_graphics = s_print_doc.PrinterSettings.CreateMeasurementGraphics();
+			return m_dc_graphics.GetHdc().ToInt32();
 		}
 		public void ReleaseDC(int dc)
 		{
-			s_print_doc.PrinterSettings.CreateMeasurementGraphics().ReleaseHdc(new IntPtr(dc));
+			// The handle goes back to the Graphics that GetDC took it from.
+			m_dc_graphics.ReleaseHdc(new IntPtr(dc));
+			m_dc_graphics.Dispose();
 		}
 		public void PrintSetup()
 		{
 			PageSetupDialog m_setupDialog = new PageSetupDialog();
 			m_setupDialog.Document = s_print_doc;
 			m_setupDialog.PrinterSettings = s_print_doc.PrinterSettings;
-			m_setupDialog.PageSettings = s_print_doc.DefaultPageSettings;
+			m_setupDialog.PageSettings = (PageSettings)s_print_doc.DefaultPageSettings.Clone();
 
-			// The margins are scaled by 2.54 before the dialog opens; because they write into the
-			// live DefaultPageSettings, each call scales them again, even when the dialog is
-			// cancelled.
+			// The margins are scaled by 2.54 before the dialog opens, on a copy of the page
+			// settings, so a cancelled dialog leaves the live margins as they were.
 			m_setupDialog.PageSettings.Margins.Left = (int)(m_setupDialog.PageSettings.Margins.Left*2.54);
 			m_setupDialog.PageSettings.Margins.Right = (int)(m_setupDialog.PageSettings.Margins.Right*2.54);
 			m_setupDialog.PageSettings.Margins.Top = (int)(m_setupDialog.PageSettings.Margins.Top*2.54);

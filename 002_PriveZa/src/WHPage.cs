@@ -39,9 +39,9 @@ namespace PriveZa
 				if(m_obj != null)
 				{
 					float px = base.Width - Margins.Left - Margins.Right;
-						// The mutex is released only on the normal path; an exception between here
-						// and the release jumps to the catch and leaves it held.
 						ODTransExt.s_mutex.WaitOne();
+						try
+						{
 					    Metafile meta = null;
 
 						// A byte array is read as serialized metafile data, and a nonzero int as a
@@ -73,13 +73,17 @@ namespace PriveZa
 							}
 							if(meta != null)
 							{
-								// The second image starts half a printable width to the right but
-								// keeps the full width px, so it runs past the right margin.
-								base.DrawImage(meta, Margins.Left + px/2, Margins.Top, px, base.Height - Margins.Top - Margins.Bottom);
+								// The second image fills the right half of the printable width.
+								base.DrawImage(meta, Margins.Left + px/2, Margins.Top, px/2, base.Height - Margins.Top - Margins.Bottom);
 							}
 						}
 					}
-						ODTransExt.s_mutex.ReleaseMutex();
+						}
+						finally
+						{
+							// Released also when a metafile can't be made from the data.
+							ODTransExt.s_mutex.ReleaseMutex();
+						}
 				}
 
 			}

@@ -380,9 +380,9 @@ namespace PriveZa
                         end_page = m_printer.PrinterSettings.ToPage;
                         break;
                     case PrintRange.CurrentPage:
-                        // CurrentPage is used as a 1-based page number here; the loop subtracts
-                        // one from start_page.
-                        start_page = end_page = viewer1.ReportViewer.CurrentPage;
+                        // CurrentPage counts from 0; the page numbers here count from 1, and the
+                        // loop subtracts one from start_page.
+                        start_page = end_page = viewer1.ReportViewer.CurrentPage + 1;
                         break;
                 }
                 m_printer.StartJob("GALMETRA Okna" + (m_doc_name != null ? " <" + m_doc_name + ">" : ""));
@@ -554,7 +554,7 @@ namespace PriveZa
 						DataDynamics.ActiveReports.Export.Text.TextExport exporttext = new DataDynamics.ActiveReports.Export.Text.TextExport();
 						// Where the decimal separator is a comma, fields are split with a
 						// semicolon so numbers stay in one field.
-						exporttext.TextDelimiter = (CultureInfo.InstalledUICulture.NumberFormat.NumberDecimalSeparator == ",") ? ";" : ",";
+						exporttext.TextDelimiter = (CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ",") ? ";" : ",";
 						exporttext.Encoding = Encoding.UTF8;
 						exporttext.Export (viewer1.Document, m_saveFileDialogTXT.FileName);
 						break;

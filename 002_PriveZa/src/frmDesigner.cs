@@ -853,10 +853,11 @@ namespace PriveZa
                 }
 
                 // The reports hold the viewer's window, which the run hands its pages to.
+                object viewer_form = viewer != null ? viewer.Parent : null;
                 if (rep_processed != null)
-                    rep_processed.UserData = viewer != null ? viewer.Parent : null;
+                    rep_processed.UserData = viewer_form;
                 foreach (Tuple<string, ActiveReport> tup in m_loaded_reports)
-                    tup.Item2.UserData = viewer != null ? viewer.Parent : null;
+                    tup.Item2.UserData = viewer_form;
 
                 if (viewer != null)
                 {

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Xml;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using System.Threading;
 using System.Data;
 
 using Microsoft.Win32;
@@ -158,7 +157,7 @@ namespace PriveZa {
 			// Values are applied at once for the first fetch, or when a previous record was
 			// fetched but not yet consumed by a section; otherwise they wait for NextRecord so the
 			// section still being formatted keeps the current record.
-			bool b_report = next_values != null || field_values.Count == 0;
+			bool b_consume = next_values != null || field_values.Count == 0;
 
 			next_values = new FieldsCopy( ar );
 			foreach( Field f in fields )
@@ -171,7 +170,7 @@ namespace PriveZa {
 				}
 			}
 
-			if( b_report )
+			if( b_consume )
 			{
 				Consume( next_values );
 			}
@@ -261,27 +260,16 @@ namespace PriveZa {
 
 		internal static void Hook(ActiveReport rpt)
 		{
-			bool gotLock = false;
-			List<FetchEventHandler> listCopy = null;
-			try
+			// The lock and the add happen together so two threads cannot register two handlers
+			// for the same report.
+			lock (s_handler_list)
 			{
-				// The lock and the add happen together so two threads cannot register two handlers
-				// for the same report.
-				Monitor.Enter(listCopy = s_handler_list, ref gotLock);
-
 				if( ! HasHandler( rpt ) )
 				{
 					FetchEventHandler hb = new FetchEventHandler( rpt );
 					rpt.FetchData += new ActiveReport.FetchEventHandler( hb.FetchDataHandler );
 
 					s_handler_list.Add( hb );
-				}
-			}
-			finally
-			{
-				if (gotLock)
-				{
-					Monitor.Exit(listCopy);
 				}
 			}
 		}
@@ -332,25 +320,14 @@ namespace PriveZa {
 
 		internal static void Hook(frmDesigner designer, ActiveReport rpt, Section section )
 		{
-			bool gotLock = false;
-			List<SectionEventHandler> listCopy = null;
-			try
+			lock (s_handler_list)
 			{
-				Monitor.Enter(listCopy = s_handler_list, ref gotLock);
-
 				if( ! HasHandler(section) )
 				{
 					SectionEventHandler seh = new SectionEventHandler( designer, rpt, section );
 					section.Format += new EventHandler( seh.SectionFormatHandler );
 
 					s_handler_list.Add( seh );
-				}
-			}
-			finally
-			{
-				if (gotLock)
-				{
-					Monitor.Exit(listCopy);
 				}
 			}
 		}
@@ -457,11 +434,11 @@ namespace PriveZa {
 					}
 				}
 
-				FetchEventHandler seh = FetchEventHandler.GetHandler(section);
-				if (seh == null) return; // obiekt nie jest skojarzony z raportem
+				FetchEventHandler fh = FetchEventHandler.GetHandler(section);
+				if (fh == null) return; // obiekt nie jest skojarzony z raportem
 
-				seh.NextRecord(section);
-				FieldsCopy v_field_values = seh.field_values;
+				fh.NextRecord(section);
+				FieldsCopy v_field_values = fh.field_values;
 				if (v_field_values == null) return;
 
 				// Restores the design layout before this record's changes so nothing left from the
@@ -497,7 +474,7 @@ namespace PriveZa {
 							// uzupelniamy parametry
 							int p_cnt = subreport.Report.Parameters.Count;
 
-							bool b_have_data=false;
+							bool b_no_data=false;
 							for( int j = 0; j < p_cnt; j++ )
 							{
 								DataDynamics.ActiveReports.Parameter p = subreport.Report.Parameters[j];
@@ -532,14 +509,14 @@ namespace PriveZa {
 										}
 										else if(src == null)
 										{
-											b_have_data = true;
+											b_no_data = true;
 											break;
 										}
 									}
 								}
 							} // for
 
-							if( b_have_data )
+							if( b_no_data )
 							{
 								subreport.Visible = false;
 								continue;
@@ -567,7 +544,7 @@ namespace PriveZa {
 							}
 						}
 					}
-					else if( m_designer.IsWHOkno((ARControl)arc) )
+					else if( m_designer.IsWHOkno(arc) )
 					{
 						try
 						{
@@ -648,7 +625,7 @@ namespace PriveZa {
 								{
 									object o = v_field_values.Val(desc.DataField);
 									if( o != null && ! o.GetType().Equals( typeof( DBNull ) ) )
-										nrpoz = (Int32)Convert.ToInt32(o) - 1;
+										nrpoz = Convert.ToInt32(o) - 1;
 								}
 								if( srcdoc == -1 && desc.DocumentField != null
 									&& v_field_values.ContainsKey(desc.DocumentField) )
@@ -680,13 +657,13 @@ namespace PriveZa {
 						string str_rtf = "";
 						try
 						{
-							m_designer.m_doc.SetSrcDoc( (int)srcdoc );
+							m_designer.m_doc.SetSrcDoc( srcdoc );
 							// Packs the low 8 bits of the note type above a 16-bit position, e.g.
 							// type 2 and nrpoz 5 give 0x20005; a position above 0xFFFF would spill
 							// into the type bits.
-							int n = ((((int)desc.TypNotatkiPozycji) & 0xff) << 16) | nrpoz;
+							int n = ((desc.TypNotatkiPozycji & 0xff) << 16) | nrpoz;
 							str_rtf = m_designer.m_doc.GetRTF(
-								(int)srcdoc,
+								srcdoc,
 								desc.RodzajNotatki == ERodzajNotatki.ePozycja ? n : (int)desc.RodzajNotatki - 3
 								);
 							if( str_rtf == "" ) arc.Visible = false;

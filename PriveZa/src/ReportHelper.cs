@@ -110,7 +110,6 @@ public WHOkna.IOknaDocument GetDocument() { return (WHOkna.IOknaDocument)report_
 		// Section visibility is captured only on the first run, so rpt_ReportEnd always restores
 		// the original state even if scripts toggle sections.
 		if (m_section_visible.Count == 0) {
-			m_section_visible.Clear();
 			foreach(Section section in rpt.Sections) {
 				if (section.Name != null) {
 					m_section_visible[section.Name] = section.Visible;
@@ -158,7 +157,7 @@ public WHOkna.IOknaDocument GetDocument() { return (WHOkna.IOknaDocument)report_
 	{
 		FetchEventHandler fh = FetchEventHandler.GetHandler(rpt);
 		fh.Reset();
-		string m_clear_trans = "";
+		string set_language = "";
 		try {
 			// A sub-report inherits the parent's non-empty Language, either overwriting its own
 			// value or adding the parameter.
@@ -172,7 +171,7 @@ public WHOkna.IOknaDocument GetDocument() { return (WHOkna.IOknaDocument)report_
 					} else {
 						Parameter newparam = new Parameter();
 						newparam.Key = "Language";
-						newparam.Value = oldval == null ? "" : oldval;
+						newparam.Value = oldval;
 						rpt.Parameters.Add(newparam);
 					}
 				}
@@ -180,7 +179,7 @@ public WHOkna.IOknaDocument GetDocument() { return (WHOkna.IOknaDocument)report_
 			Parameter l = rpt.Parameters["Language"];
 			if (l != null && l.Value != null && l.Value != "") {
 				// Quotes are doubled so the language value stays inside its SQL string literal.
-				m_clear_trans = "set language '" + SqlQuote(l.Value) + "'\n";
+				set_language = "set language '" + SqlQuote(l.Value) + "'\n";
 			}
 		} catch(Exception) { }
 		string cmdText = null;
@@ -241,7 +240,7 @@ public WHOkna.IOknaDocument GetDocument() { return (WHOkna.IOknaDocument)report_
 				// by the transaction, so it is released at commit.
 				SqlDataAdapter sqlAdapter = new SqlDataAdapter(
 					"set transaction isolation level read uncommitted\n"
-					+ m_clear_trans
+					+ set_language
 					+ "begin tran\n"
 					+ pre_exec
 					+ cmdText2
@@ -270,8 +269,8 @@ public WHOkna.IOknaDocument GetDocument() { return (WHOkna.IOknaDocument)report_
 			// "--rowfilter:Id,Name\r\n..." yields "Id,Name". A trailing \r is stripped so CRLF
 			// scripts give the same list.
 			if (parentRpt != null && cmdText2.StartsWith("--rowfilter:")) {
-				int chr13 = cmdText2.IndexOf('\n', 0);
-				string colStr = cmdText2.Substring(12, chr13 - 12);
+				int eol = cmdText2.IndexOf('\n', 0);
+				string colStr = cmdText2.Substring(12, eol - 12);
 				if (colStr.EndsWith("\r")) colStr = colStr.Substring(0, colStr.Length - 1);
 				// The list is stored on the table so that a later run, which sees this DataView as
 				// its source, can re-filter it for the new parent row without querying again.

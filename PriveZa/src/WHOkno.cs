@@ -201,238 +201,217 @@ namespace PriveZa
         DataDynamics.ActiveReports.Picture parent = m_parent != null && m_parent.IsAlive ? (DataDynamics.ActiveReports.Picture)m_parent.Target : null;
         Graphics gr = null;
         Image image = null;
-        System.IntPtr hdc = (IntPtr)0;
-        System.IntPtr gr_dc = (IntPtr)0;
-        Graphics grx = null;
+        System.IntPtr hdc = IntPtr.Zero;
         System.IO.Stream stream = null;
+        // The picture is cleared before the early returns, so a blank key or a missing designer
+        // leaves it empty rather than showing a stale drawing.
+        if (parent != null)
+          parent.ResetImage();
+        if (RenderContext == ERenderContext.eDesigner)
+        {
+          DrawFakeWindow();
+          return;
+        }
+        // A null, empty or whitespace-only key draws nothing. TrimEnd with no characters trims
+        // whitespace.
+        if (m_guid == null || m_guid.TrimEnd(new char[0]) == "")
+          return;
+        if (m_designer == null || parent == null)
+          return;
         try
         {
-          // The picture is cleared before the early returns, so a blank key or a missing designer
-          // leaves it empty rather than showing a stale drawing.
-          if (parent != null)
-            parent.ResetImage();
-          if (RenderContext == ERenderContext.eDesigner)
+          // The automation document is created once and kept on the designer for later renders.
+          if (m_designer.m_doc == null)
           {
-            DrawFakeWindow();
-            return;
-          }
-          // A null, empty or whitespace-only key draws nothing. TrimEnd with no characters trims
-          // whitespace.
-          if (m_guid == null || m_guid.TrimEnd(new char[0]) == "")
-            return;
-          if (m_designer == null || parent == null)
-            return;
-          hdc = (IntPtr)0;
-          gr_dc = (IntPtr)0;
-          grx = null;
-          stream = null;
-          try
-          {
-            // The automation document is created once and kept on the designer for later renders.
+            m_designer.m_doc = (IWHOknaPrintSupport)new CAutomationDocClass();
             if (m_designer.m_doc == null)
+              return;
+          }
+          // The codes passed on are not in the enum's order. Transparent maps to 5, and any
+          // style not listed stays 0, the same as Solid.
+          int pen_style = 0;
+          switch (PenStyle)
+          {
+            case PenStyles.Transparent: pen_style = 5; break;
+            case PenStyles.Solid: pen_style = 0; break;
+            case PenStyles.Dash: pen_style = 1; break;
+            case PenStyles.Dot: pen_style = 2; break;
+            case PenStyles.DashDot: pen_style = 3; break;
+            case PenStyles.DashDotDot: pen_style = 4; break;
+          }
+          // Option bits occupy the high word, and the dimension choice occupies the low bits.
+          // Example: Proporcje and Labels with eGłówneWym give 0x00090001.
+          int dwFlags = Proporcje ? 0x00010000 : 0;
+          if (Laczenia) dwFlags |= 0x00040000;
+          if (Labels) dwFlags |= 0x00080000;
+          if (PozycjaLaczenia) dwFlags |= 0x00100000;
+          switch (Wymiarowania)
+          {
+            case ERodzajWym.eGłówneWym: dwFlags |= 0x0001; break;
+            case ERodzajWym.eSłupkiWym: dwFlags |= 0x0002; break;
+            case ERodzajWym.eGłówneSłupkiWym: dwFlags |= 0x0003; break;
+            // These values contain the bits of the narrower choices. 0x0003 is 0x0001 | 0x0002,
+            // and 0x800F includes 0x8003. eBrakWym and unknown values add nothing.
+            case ERodzajWym.eGłówneŁącznikiSłWOscWym: dwFlags |= 0x8003; break;
+            case ERodzajWym.eWszystkie: dwFlags |= 0x800F; break;
+            case ERodzajWym.eBrakWym: break;
+            default: break;
+          }
+          Rectangle bounds  =new Rectangle(0,0,0,0);
+          stream = new System.IO.MemoryStream();
+          if (m_fake == null)
+          {
+            // If the metafile cannot be built on the stored handle, the reference graphics is
+            // dropped, so the next pass creates a new one from a fresh form.
+            while (true)
             {
-              m_designer.m_doc = (IWHOknaPrintSupport)new CAutomationDocClass();
-              if (m_designer.m_doc == null)
-                return;
-            }
-            // The codes passed on are not in the enum's order. Transparent maps to 5, and any
-            // style not listed stays 0, the same as Solid.
-            int pen_style = 0;
-            switch (PenStyle)
-            {
-              case PenStyles.Transparent: pen_style = 5; break;
-              case PenStyles.Solid: pen_style = 0; break;
-              case PenStyles.Dash: pen_style = 1; break;
-              case PenStyles.Dot: pen_style = 2; break;
-              case PenStyles.DashDot: pen_style = 3; break;
-              case PenStyles.DashDotDot: pen_style = 4; break;
-            }
-            // Option bits occupy the high word, and the dimension choice occupies the low bits.
-            // Example: Proporcje and Labels with eGłówneWym give 0x00090001.
-            int dwFlags = Proporcje ? 0x00010000 : 0;
-            if (Laczenia) dwFlags |= 0x00040000;
-            if (Labels) dwFlags |= 0x00080000;
-            if (PozycjaLaczenia) dwFlags |= 0x00100000;
-            switch (Wymiarowania)
-            {
-              case ERodzajWym.eGłówneWym: dwFlags |= 0x0001; break;
-              case ERodzajWym.eSłupkiWym: dwFlags |= 0x0002; break;
-              case ERodzajWym.eGłówneSłupkiWym: dwFlags |= 0x0003; break;
-              // These values contain the bits of the narrower choices. 0x0003 is 0x0001 | 0x0002,
-              // and 0x800F includes 0x8003. eBrakWym and unknown values add nothing.
-              case ERodzajWym.eGłówneŁącznikiSłWOscWym: dwFlags |= 0x8003; break;
-              case ERodzajWym.eWszystkie: dwFlags |= 0x800F; break;
-              case ERodzajWym.eBrakWym: break;
-              default: break;
-            }
-            Rectangle bounds  =new Rectangle(0,0,0,0);
-            stream = new System.IO.MemoryStream();
-            if (m_fake == null)
-            {
-              // If the metafile cannot be built on the stored handle, the reference graphics is
-              // dropped, so the next pass creates a new one from a fresh form.
-              while (true)
+              if (m_designer.m_ref_dc == null)
               {
-                if (m_designer.m_ref_dc == null)
+                var dummy_form = new DummyForm();
+                m_designer.m_ref_dc = dummy_form.CreateGraphics();
+                m_designer.m_ref_DpiX = m_designer.m_ref_dc.DpiX;
+                m_designer.m_ref_DpiY = m_designer.m_ref_dc.DpiY;
+                m_designer.m_ref_hdc = m_designer.m_ref_dc.GetHdc();
+              }
+              // Pixel bounds are the parent size times the reference DPI, truncated. Both width
+              // and height use the horizontal DPI. Example: 2.5 at 96 DPI gives 240.
+              bounds = new Rectangle(0, 0, (int)(parent.Width * m_designer.m_ref_DpiX), (int)(parent.Height * m_designer.m_ref_DpiX));
+              try
+              {
+                image = new Metafile(stream, m_designer.m_ref_hdc, EmfType.EmfPlusOnly);
+                if (image != null)
+                  break;
+
+              }
+              catch (System.Exception )
+              {//HDC to nie hdc z wcześniejszego grafiki
+                m_designer.m_ref_dc = null;
+              }
+            }
+
+          }
+
+
+          if (image != null)
+          {
+            gr = Graphics.FromImage(image);
+            gr.PageUnit = GraphicsUnit.Pixel;
+          }
+          else
+          {
+            gr = null;
+          }
+          // With no designer form open, the drawing is not made here. When a placeholder text
+          // box exists, the request is queued and the four extra option bits below travel only
+          // with it.
+          if (m_designer.m_designer_form == null)
+          {
+            if (AltWymiarowanie)
+            {
+              dwFlags |= 0x00200000;
+            }
+            if (ExtRect)
+            {
+              dwFlags |= 0x00400000;
+            }
+
+            if (OnlySizes)
+            {
+              dwFlags |= 0x00800000;
+            }
+            if (OnlyPositions)
+            {
+              dwFlags |= 0x01000000;
+            }
+            if (m_fake != null)
+            {
+              // Queued drawings are sized at a fixed 96 per report unit, not at the reference
+              // DPI. Example: a width of 2.5 gives 240 pixels.
+              bounds = new Rectangle(0, 0, (int)(parent.Width * 96), (int)(parent.Height * 96));
+              if (m_srcdoc != 0 && m_guid != null && m_guid.Length > 0 && bounds.Width > 0 && bounds.Height > 0)
+              {
+                m_fake.SetBounds(parent.Bounds);
+                // A hidden picture or a hidden section queues nothing and leaves the placeholder
+                // text empty.
+                m_fake.Visible = parent.Visible && (parent.Parent as Section).Visible;
+                if (m_fake.Visible)
                 {
-                  var dummy_form = new DummyForm();
-                  m_designer.m_ref_dc = dummy_form.CreateGraphics();
-                  m_designer.m_ref_DpiX = m_designer.m_ref_dc.DpiX;
-                  m_designer.m_ref_DpiY = m_designer.m_ref_dc.DpiY;
-                  m_designer.m_ref_hdc = m_designer.m_ref_dc.GetHdc();
-                }
-                // Pixel bounds are the parent size times the reference DPI, truncated. Both width
-                // and height use the horizontal DPI. Example: 2.5 at 96 DPI gives 240.
-                bounds = new Rectangle(0, 0, (int)(parent.Width * m_designer.m_ref_DpiX), (int)(parent.Height * m_designer.m_ref_DpiX));
-                try
-                {
-                  image = new Metafile(stream, m_designer.m_ref_hdc, EmfType.EmfPlusOnly);
-                  if (image != null)
-                    break;
-
-                }
-                catch (System.Exception )
-                {//HDC to nie hdc z wczeœniejszego grafiki
-                  m_designer.m_ref_dc = null;
-                }
-              }
-
-            }
-
-
-            if (image != null)
-            {
-              gr = Graphics.FromImage(image);
-              gr.PageUnit = GraphicsUnit.Pixel;
-            }
-            else
-            {
-              gr = null;
-            }
-            // With no designer form open, the drawing is not made here. When a placeholder text
-            // box exists, the request is queued and the four extra option bits below travel only
-            // with it.
-            if (m_designer.m_designer_form == null)
-            {
-              if (AltWymiarowanie)
-              {
-                dwFlags |= 0x00200000;
-              }
-              if (ExtRect)
-              {
-                dwFlags |= 0x00400000;
-              }
-
-              if (OnlySizes)
-              {
-                dwFlags |= 0x00800000;
-              }
-              if (OnlyPositions)
-              {
-                dwFlags |= 0x01000000;
-              }
-              if (m_fake != null)
-              {
-                // Queued drawings are sized at a fixed 96 per report unit, not at the reference
-                // DPI. Example: a width of 2.5 gives 240 pixels.
-                bounds = new Rectangle(0, 0, (int)(parent.Width * 96), (int)(parent.Height * 96));
-                if (m_srcdoc != 0 && m_guid != null && m_guid.Length > 0 && bounds.Width > 0 && bounds.Height > 0)
-                {
-                  m_fake.SetBounds(parent.Bounds);
-                  // A hidden picture or a hidden section queues nothing and leaves the placeholder
-                  // text empty.
-                  m_fake.Visible = parent.Visible && (parent.Parent as Section).Visible;
-                  if (m_fake.Visible)
-                  {
-                    // The text is set before the tuple is added, so it holds the tuple's index in
-                    // the queue: an empty queue gives "fake_0" for the first queued drawing.
-                    m_fake.Text = "fake_" + m_designer.m_image2drawtuple.Count;
-                    m_designer.m_image2drawtuple.Add(new DrawTuple(this, m_srcdoc, m_guid, dwFlags, bounds, (int)Kolory, pen_style, PenWidth, AltWymiarowanie, m_bizApp, m_posGuid, SelectedGuid));
-                  }
-                  else
-                  {
-                    m_fake.Text = "";
-                  }
+                  // The text is set before the tuple is added, so it holds the tuple's index in
+                  // the queue: an empty queue gives "fake_0" for the first queued drawing.
+                  m_fake.Text = "fake_" + m_designer.m_image2drawtuple.Count;
+                  m_designer.m_image2drawtuple.Add(new DrawTuple(this, m_srcdoc, m_guid, dwFlags, bounds, (int)Kolory, pen_style, PenWidth, AltWymiarowanie, m_bizApp, m_posGuid, SelectedGuid));
                 }
                 else
                 {
                   m_fake.Text = "";
                 }
-                // The placeholder is brought to the front whether or not anything was queued.
-                m_fake.BringToFront();
-              }
-            }
-            else
-            {
-              hdc = gr.GetHdc();
-              if (m_srcdoc != 0)
-              {
-                m_designer.m_doc.SetSrcDoc(m_srcdoc);
-              }
-              try
-              {
-                // An empty selection is not sent. A failure while sending it is ignored, and
-                // drawing continues.
-                if (SelectedGuid != string.Empty)
-                {
-                  m_designer.m_doc.SetSelectedGuid(SelectedGuid);
-                }
-              }
-              catch (Exception )
-              {
-              }
-              // ToHfont creates a GDI font handle that the managed Font does not own, so it is
-              // freed with DeleteObject after the drawing call.
-              IntPtr hf = Font.ToHfont();
-              m_designer.m_doc.GetDrawing(hdc.ToInt32(), m_srcdoc, m_guid, dwFlags, bounds.Left, bounds.Top, bounds.Right, bounds.Bottom, hf.ToInt32(), (int)Kolory, pen_style, PenWidth);
-              DeleteObject(hf);
-            }
-          }
-          catch (System.Exception )
-          {
-          }
-          finally
-          {
-            // The device context must be released before its Graphics is disposed. The stream is
-            // closed only after the Graphics that records into the metafile has been disposed.
-            if (gr != null)
-            {
-              if (hdc != (IntPtr)0)
-              {
-                gr.ReleaseHdc(hdc);
-              }
-              gr.Dispose();
-            }
-            if (gr_dc != (IntPtr)0)
-            {
-              grx.ReleaseHdc(gr_dc);
-            }
-            if (grx != null)
-            {
-              grx.Dispose();
-            }
-            if (stream != null)
-              stream.Close();
-          }
-          try
-          {
-            if (image != null)
-            {
-              int wgrx = image.Height;
-              // Drawn here, the metafile becomes the picture; a queued drawing leaves it unused.
-              if (m_fake == null)
-              {
-                parent.Image = image;
               }
               else
-                image.Dispose();
+              {
+                m_fake.Text = "";
+              }
+              // The placeholder is brought to the front whether or not anything was queued.
+              m_fake.BringToFront();
             }
           }
-          catch (Exception )
+          else
           {
+            hdc = gr.GetHdc();
+            if (m_srcdoc != 0)
+            {
+              m_designer.m_doc.SetSrcDoc(m_srcdoc);
+            }
+            try
+            {
+              // An empty selection is not sent. A failure while sending it is ignored, and
+              // drawing continues.
+              if (SelectedGuid != string.Empty)
+              {
+                m_designer.m_doc.SetSelectedGuid(SelectedGuid);
+              }
+            }
+            catch (Exception )
+            {
+            }
+            // ToHfont creates a GDI font handle that the managed Font does not own, so it is
+            // freed with DeleteObject after the drawing call.
+            IntPtr hf = Font.ToHfont();
+            m_designer.m_doc.GetDrawing(hdc.ToInt32(), m_srcdoc, m_guid, dwFlags, bounds.Left, bounds.Top, bounds.Right, bounds.Bottom, hf.ToInt32(), (int)Kolory, pen_style, PenWidth);
+            DeleteObject(hf);
           }
         }
+        catch (System.Exception )
+        {
+        }
         finally
+        {
+          // The device context must be released before its Graphics is disposed. The stream is
+          // closed only after the Graphics that records into the metafile has been disposed.
+          if (gr != null)
+          {
+            if (hdc != IntPtr.Zero)
+            {
+              gr.ReleaseHdc(hdc);
+            }
+            gr.Dispose();
+          }
+          if (stream != null)
+            stream.Close();
+        }
+        try
+        {
+          if (image != null)
+          {
+            // Drawn here, the metafile becomes the picture; a queued drawing leaves it unused.
+            if (m_fake == null)
+            {
+              parent.Image = image;
+            }
+            else
+              image.Dispose();
+          }
+        }
+        catch (Exception )
         {
         }
       }

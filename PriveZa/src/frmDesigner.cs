@@ -55,7 +55,7 @@ namespace PriveZa
         internal string m_printerName;
         //prywatne dane do rysowania
         internal List<Tuple<string, ActiveReport>> m_loaded_reports = new List<Tuple<string, ActiveReport>>();
-        internal IntPtr m_ref_hdc = (IntPtr)0;
+        internal IntPtr m_ref_hdc = IntPtr.Zero;
         internal float m_ref_DpiX = 120;
         internal float m_ref_DpiY = 120;
         public List<DrawTuple> m_image2drawtuple = new List<DrawTuple>();
@@ -255,7 +255,7 @@ namespace PriveZa
                     foreach (string key in ht.Keys)
                     {
                         PropertyInfo info = t.GetProperty(key);
-                        if (info != (PropertyInfo)null)
+                        if (info != null)
                             info.SetValue(o, ht[key], null);
                     }
                 }
@@ -381,8 +381,8 @@ namespace PriveZa
                     if (control != null && control.DataField != null && control.DataField != "")
                     {
                         string ntext = control.DataField.Replace("==", "**__**");
-                        bool ends = ntext.StartsWith("=");
-                        if (ends)
+                        bool is_expression = ntext.StartsWith("=");
+                        if (is_expression)
                             ntext = ntext.Substring(1);
                         ntext = ntext.Replace("!=", "<>");
                         ntext = ntext.Replace("=", "==");
@@ -390,7 +390,7 @@ namespace PriveZa
                         ntext = ntext.Replace("**__**", "==");
                         ntext = ntext.Replace("<==", "<=");
                         ntext = ntext.Replace(">==", ">=");
-                        if (ends)
+                        if (is_expression)
                             ntext = "=" + ntext;
                         control.DataField = ntext;
                     }
@@ -494,7 +494,7 @@ namespace PriveZa
             get { return true; }
         }
 
-        internal void LoadSubreports(ActiveReport report, bool Designer)
+        internal void LoadSubreports(ActiveReport report, bool in_designer)
         {
             if (report.Sections.Count > 0)
             {
@@ -506,7 +506,7 @@ namespace PriveZa
                             if (c is SubReport)
                             {
                                 SubReport sr = (SubReport) c;
-                                if (Designer)
+                                if (in_designer)
                                 {
                                     bool found = false;
                                     foreach (TabPage tab in m_designer_form.tabControl1.TabPages)
@@ -538,7 +538,7 @@ namespace PriveZa
                                 }
                                 // A loaded layout was set up by LoadLayout already.
                                 if (ret == true)
-                                    LoadSubreports(sr.Report, Designer);
+                                    LoadSubreports(sr.Report, in_designer);
                                 else
                                     InitCustomControlsFromTag(sr.Report);
                                 sr.Report.ShowParameterUI = false;
@@ -612,17 +612,17 @@ namespace PriveZa
             fs.Read(b, 0, b.GetLength(0));
             fs.Close();
 
-            string rpt1 = System.Text.Encoding.Unicode.GetString(b);
-            rpt1 = rpt1.Replace("AR.Label", "AR.Field");
-            rpt1 = rpt1.Replace("(DataDynamics.ActiveReports.Label)", "(DataDynamics.ActiveReports.TextBox)"); 
-            rpt1 = rpt1.Replace("Caption=\"", "Text=\"");
-            rpt1 = rpt1.Replace(">\n", ">");
-            rpt1 = rpt1.Replace("rpt.Fields", "Recordset"); 
-            rpt1 = rpt1.Replace("ActiveReport3", "ActiveReport");
-            rpt1 = rpt1.Replace("(bool)Recordset[\"area_type\"].Value", "System.Convert.ToBoolean(Recordset[\"area_type\"].Value)");
-            rpt1 = rpt1.Replace("(bool)Recordset[\"dwie_bele\"].Value", "System.Convert.ToBoolean(Recordset[\"dwie_bele\"].Value)");
-            rpt1 = rpt1.Trim();
-            MemoryStream ms = new MemoryStream(System.Text.Encoding.Unicode.GetBytes(rpt1), false);
+            string layout = System.Text.Encoding.Unicode.GetString(b);
+            layout = layout.Replace("AR.Label", "AR.Field");
+            layout = layout.Replace("(DataDynamics.ActiveReports.Label)", "(DataDynamics.ActiveReports.TextBox)"); 
+            layout = layout.Replace("Caption=\"", "Text=\"");
+            layout = layout.Replace(">\n", ">");
+            layout = layout.Replace("rpt.Fields", "Recordset"); 
+            layout = layout.Replace("ActiveReport3", "ActiveReport");
+            layout = layout.Replace("(bool)Recordset[\"area_type\"].Value", "System.Convert.ToBoolean(Recordset[\"area_type\"].Value)");
+            layout = layout.Replace("(bool)Recordset[\"dwie_bele\"].Value", "System.Convert.ToBoolean(Recordset[\"dwie_bele\"].Value)");
+            layout = layout.Trim();
+            MemoryStream ms = new MemoryStream(System.Text.Encoding.Unicode.GetBytes(layout), false);
 
             return ms;
         }
@@ -861,7 +861,7 @@ namespace PriveZa
 
                 if (viewer != null)
                 {
-                    viewer.viewer1.Toolbar.Tools[0].Enabled = false;
+                    viewer.viewer1.Toolbar.Tools[frmViewerCtrl.btnTOC].Enabled = false;
 
                     PrintThreadProc(rep_processed);
                     viewer.m_reporting_thread = null;
@@ -903,10 +903,10 @@ namespace PriveZa
             }
             finally
             {
-                if (m_ref_hdc != (IntPtr)0)
+                if (m_ref_hdc != IntPtr.Zero)
                 {
                     m_ref_dc.ReleaseHdc(m_ref_hdc);
-                    m_ref_hdc = (IntPtr)0;
+                    m_ref_hdc = IntPtr.Zero;
                 }
                 if (m_ref_dc != null)
                     m_ref_dc.Dispose();
@@ -943,7 +943,7 @@ namespace PriveZa
             {
                 if (m_printer != null)
                 {
-                    m_print_doc.Printer.DefaultPageSettings = m_printer.s_print_doc.DefaultPageSettings;
+                    m_print_doc.Printer.DefaultPageSettings = m_printer.m_print_document.DefaultPageSettings;
                 }
 
                 if (rep_processed != null)
@@ -977,7 +977,7 @@ namespace PriveZa
                                 {
                                     try
                                     {
-                                        v_image2drawtuple.Add(System.Tuple.Create<DataDynamics.ActiveReports.Document.Page, RectangleF, DrawTuple>(rpg, dri.Bounds, m_image2drawtuple[System.Convert.ToInt32(sid)]));
+                                        v_image2drawtuple.Add(System.Tuple.Create(rpg, dri.Bounds, m_image2drawtuple[System.Convert.ToInt32(sid)]));
                                         break;
                                     }
                                     catch (Exception ex) { sid = sid.Substring(0, sid.Length - 1); }
@@ -1000,10 +1000,10 @@ namespace PriveZa
                                 Image im = Image.FromStream(new MemoryStream(ov_images[j]));
                                 if (im != null)
                                 {
-                                    RectangleF rpt = v_image2drawtuple[j].Item2;
-                                    rpt.Inflate(0.01f, 0.01f);
-                                    rpt.Offset(-0.005f, -0.005f);
-                                    v_image2drawtuple[j].Item1.DrawImage(im, true, rpt);
+                                    RectangleF rect = v_image2drawtuple[j].Item2;
+                                    rect.Inflate(0.01f, 0.01f);
+                                    rect.Offset(-0.005f, -0.005f);
+                                    v_image2drawtuple[j].Item1.DrawImage(im, true, rect);
                                 }
                             }
                     }
@@ -1032,7 +1032,7 @@ namespace PriveZa
                             hdc = graf.GetHdc();
                             if (tuple.m_srcdoc != 0)
                                 m_doc.SetSrcDoc(tuple.m_srcdoc);
-                            fon = (Font)tuple.m_okno.Font;
+                            fon = tuple.m_okno.Font;
                             hfont = fon.ToHfont();
                             try
                             {
@@ -1047,7 +1047,6 @@ namespace PriveZa
                                 tuple.m_rect.Left, tuple.m_rect.Top, tuple.m_rect.Right, tuple.m_rect.Bottom, hfont.ToInt32(), tuple.m_kolory,
                                 tuple.m_penstyle, tuple.m_penwidth);
                             stream.Close();
-                            int h = metafile.Height;
                         }
                         catch (Exception ex) { }
                         finally
@@ -1064,12 +1063,12 @@ namespace PriveZa
                         if (metafile != null)
                         {
 
-                            RectangleF rpt = tupel.Item2;
-                            rpt.Inflate(0.01f, 0.01f);
-                            rpt.Offset(-0.005f, -0.005f);
+                            RectangleF rect = tupel.Item2;
+                            rect.Inflate(0.01f, 0.01f);
+                            rect.Offset(-0.005f, -0.005f);
                             try
                             {
-                                tupel.Item1.DrawImage(metafile, rpt);
+                                tupel.Item1.DrawImage(metafile, rect);
                             }
                             catch (Exception ex)
                             {
@@ -1081,11 +1080,11 @@ namespace PriveZa
                 {
                     if (rep_processed.UserData != null)
                     {
-                        frmViewer rvf = (rep_processed.UserData != null && rep_processed.UserData is frmViewer) ? (frmViewer)rep_processed.UserData : null;
+                        frmViewer rvf = rep_processed.UserData as frmViewer;
                         try
                         {
                             if (rvf != null)
-                                rvf.GetControl().viewer1.Toolbar.Tools[0].Enabled = true;
+                                rvf.GetControl().viewer1.Toolbar.Tools[frmViewerCtrl.btnTOC].Enabled = true;
                         }
                         catch (Exception ex) { }
                     }
@@ -1113,7 +1112,7 @@ namespace PriveZa
         {
             try
             {
-                frmViewer rvf = (rep.UserData != null && rep.UserData is frmViewer) ? (frmViewer)rep.UserData : null;
+                frmViewer rvf = rep.UserData as frmViewer;
                 rep.Document.Printer.PrinterName = "";
                 if (rep.PageSettings.PaperKind == System.Drawing.Printing.PaperKind.Custom)
                 {
@@ -1128,9 +1127,9 @@ namespace PriveZa
                         (int)(rep.PageSettings.Margins.Bottom * 99));
                 }
 
-                if (m_printer != null && m_printer.s_print_doc != null)
+                if (m_printer != null && m_printer.m_print_document != null)
                 {
-                    rep.Document.Printer.DefaultPageSettings = m_printer.s_print_doc.DefaultPageSettings;
+                    rep.Document.Printer.DefaultPageSettings = m_printer.m_print_document.DefaultPageSettings;
                 }
 
                 rep.Run();
@@ -1178,7 +1177,7 @@ namespace PriveZa
             DataDynamics.ActiveReports.Document.Document doc = PrintHelper(null, viewer, true);
             viewer.viewer1.TableOfContents.Visible = true;
 
-            viewer.viewer1.Toolbar.Tools[0].Enabled = true;
+            viewer.viewer1.Toolbar.Tools[frmViewerCtrl.btnTOC].Enabled = true;
 
             return doc;
         }
@@ -1336,9 +1335,8 @@ namespace PriveZa
                 return null;
 
             byte[] ret = null;
-            DataDynamics.ActiveReports.Document.Page rep;
+            DataDynamics.ActiveReports.Document.Page pg;
             Stream s = null;
-            IntPtr h;
             Metafile m = null;
             DummyForm dummy = null;
             Graphics g;
@@ -1354,13 +1352,13 @@ namespace PriveZa
             {
                 lock (doc.Pages)
                 {
-                    rep = doc.Pages[page];
+                    pg = doc.Pages[page];
                     s = new MemoryStream();
                     m = new Metafile(s, m_ref_hdc, EmfType.EmfOnly);
                     using(g = Graphics.FromImage(m))
                     {
                         g.PageUnit = GraphicsUnit.Pixel;
-                        rep.Draw(g, new RectangleF(0, 0, rep.Width, rep.Height));
+                        pg.Draw(g, new RectangleF(0, 0, pg.Width, pg.Height));
                     }
                     s.Position = 0;                    
                     ret = new byte[s.Length];
@@ -1370,10 +1368,10 @@ namespace PriveZa
             catch (Exception ex) { string msg = ex.Message; }
             finally 
             {
-                if (m_ref_hdc != (IntPtr)0)
+                if (m_ref_hdc != IntPtr.Zero)
                 {
                     m_ref_dc.ReleaseHdc(m_ref_hdc);
-                    m_ref_hdc = (IntPtr)0;
+                    m_ref_hdc = IntPtr.Zero;
                 }
                 if (m_ref_dc != null)
                     m_ref_dc.Dispose();
@@ -1397,7 +1395,6 @@ namespace PriveZa
             List<byte[]> ret = new List<byte[]>(m_prepared_reports.Count);
             byte[] bret = null;
             Stream s = null;
-            IntPtr h;
             DummyForm dummy = null;
             if (m_ref_dc == null)
             {
@@ -1413,7 +1410,7 @@ namespace PriveZa
                 {
                     for (int i = 0; i < doc.Pages.Count; i++)
                     {
-                        DataDynamics.ActiveReports.Document.Page rep = doc.Pages[i];
+                        DataDynamics.ActiveReports.Document.Page pg = doc.Pages[i];
                         s = new MemoryStream();
                         using (s)
                         using (Metafile m = new Metafile(s, m_ref_hdc, EmfType.EmfOnly))
@@ -1421,7 +1418,7 @@ namespace PriveZa
                             using (Graphics g = Graphics.FromImage(m))
                             {
                                 g.PageUnit = GraphicsUnit.Pixel;
-                                rep.Draw(g, new RectangleF(0, 0, rep.Width, rep.Height));
+                                pg.Draw(g, new RectangleF(0, 0, pg.Width, pg.Height));
                             }
                             s.Position = 0;
                             bret = new byte[s.Length];
@@ -1435,10 +1432,10 @@ namespace PriveZa
             catch (Exception ex) { string msg = ex.Message; return null; }
             finally 
             {
-                if (m_ref_hdc != (IntPtr)0)
+                if (m_ref_hdc != IntPtr.Zero)
                 {
                     m_ref_dc.ReleaseHdc(m_ref_hdc);
-                    m_ref_hdc = (IntPtr)0;
+                    m_ref_hdc = IntPtr.Zero;
                 }
                 if (m_ref_dc != null)
                     m_ref_dc.Dispose();
@@ -1452,10 +1449,10 @@ namespace PriveZa
         {
             if (m_ref_dc != null)
             {
-                if (m_ref_hdc != (IntPtr)0)
+                if (m_ref_hdc != IntPtr.Zero)
                 {
                     m_ref_dc.ReleaseHdc(m_ref_hdc);
-                    m_ref_hdc = (IntPtr)0;
+                    m_ref_hdc = IntPtr.Zero;
                 }
                 if (m_ref_dc != null)
                     m_ref_dc.Dispose();
@@ -1484,14 +1481,14 @@ namespace PriveZa
         {
             if (m_printer == null)
                 m_printer = new Printer();
-            Rectangle r = m_printer.s_print_doc.DefaultPageSettings.Bounds;
+            Rectangle r = m_printer.m_print_document.DefaultPageSettings.Bounds;
             WHPage.s_height = (float) (r.Height / 100.0);
-            WHPage.s_width = (float) (m_printer.s_print_doc.DefaultPageSettings.Bounds.Width / 100.0);
-            WHPage.s_margTop = (float) (m_printer.s_print_doc.DefaultPageSettings.Margins.Top / 100.0);
-            WHPage.s_margLeft = (float) (m_printer.s_print_doc.DefaultPageSettings.Margins.Left / 100.0);
-            WHPage.s_margRight = (float) (m_printer.s_print_doc.DefaultPageSettings.Margins.Right / 100.0);
-            WHPage.s_margBottom = (float) (m_printer.s_print_doc.DefaultPageSettings.Margins.Bottom / 100.0);
-            WHPage.s_landscape = m_printer.s_print_doc.DefaultPageSettings.Landscape ;
+            WHPage.s_width = (float) (m_printer.m_print_document.DefaultPageSettings.Bounds.Width / 100.0);
+            WHPage.s_margTop = (float) (m_printer.m_print_document.DefaultPageSettings.Margins.Top / 100.0);
+            WHPage.s_margLeft = (float) (m_printer.m_print_document.DefaultPageSettings.Margins.Left / 100.0);
+            WHPage.s_margRight = (float) (m_printer.m_print_document.DefaultPageSettings.Margins.Right / 100.0);
+            WHPage.s_margBottom = (float) (m_printer.m_print_document.DefaultPageSettings.Margins.Bottom / 100.0);
+            WHPage.s_landscape = m_printer.m_print_document.DefaultPageSettings.Landscape ;
             return m_printer;
         }
 
@@ -1512,7 +1509,7 @@ namespace PriveZa
                     doc.Dispose();
                     b = new Byte[sr.Length];
                     sr.Seek(0, System.IO.SeekOrigin.Begin);
-                    sr.Read((Byte[])b, 0, (int)sr.Length);
+                    sr.Read(b, 0, (int)sr.Length);
                 }
                 UnloadReports();
             }
@@ -1547,10 +1544,10 @@ namespace PriveZa
 
         internal void rpt_NoData(object sender, EventArgs e)
         {
-            ActiveReport Report = (ActiveReport)sender;
-            if (Report != null && Report.ExpressionErrorMessage == null && Report.ParentReport == null)
+            ActiveReport report = (ActiveReport)sender;
+            if (report != null && report.ExpressionErrorMessage == null && report.ParentReport == null)
             {
-                Report.Cancel();
+                report.Cancel();
             }
         }
 

@@ -24,7 +24,7 @@ namespace PriveZa
 		/// Tool indexes and ids; the 333 and higher ids are the custom buttons handled in
 		/// viewer1_ToolClick.
 		/// </summary>
-		private const int btnTOC = 0;
+		internal const int btnTOC = 0;
 		private const int btnPrint = 2;
 		private const int btnIdExportHtml = 333;
 		private const int btnIdExportPdf = 334;
@@ -46,7 +46,7 @@ namespace PriveZa
         private System.Windows.Forms.ImageList m_toolbar_images;
         internal System.Threading.Thread m_reporting_thread;
         private System.Windows.Forms.SaveFileDialog m_saveFileDialogHtml;
-        private System.Windows.Forms.SaveFileDialog m_saveFileDialogExcell;
+        private System.Windows.Forms.SaveFileDialog m_saveFileDialogXls;
         private System.Windows.Forms.SaveFileDialog m_saveFileDialogTXT;
         private System.Windows.Forms.SaveFileDialog m_saveFileDialogPdf;
         private System.Windows.Forms.SaveFileDialog m_saveFileDialogRtf;
@@ -122,77 +122,77 @@ namespace PriveZa
             viewer1.Toolbar.Tools.Insert(viewer1.Toolbar.Tools.IndexOf(btn),  btnOwnPrint);
 
             ComponentResourceManager resources = new ComponentResourceManager(typeof(frmViewerCtrl));
-            DataDynamics.ActiveReports.Toolbar.Button t_h;
+            DataDynamics.ActiveReports.Toolbar.Button btnOwn;
             //add "save as html" button
-            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
-            t_h.ToolTip = resources.GetString("EksportujHTML");
+            btnOwn = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwn.ToolTip = resources.GetString("EksportujHTML");
             // The new image's index is the list count taken before Add, so it points at the image
             // appended on the next line.
-            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            btnOwn.ImageIndex = viewer1.Toolbar.Images.Images.Count;
             viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[0]);
-            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
-            t_h.Id = btnIdExportHtml;
-            viewer1.Toolbar.Tools.Add(t_h);
+            btnOwn.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            btnOwn.Id = btnIdExportHtml;
+            viewer1.Toolbar.Tools.Add(btnOwn);
             
             //add "save as pdf" button
-            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
-            t_h.ToolTip = resources.GetString("EksportujPDF");
-            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            btnOwn = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwn.ToolTip = resources.GetString("EksportujPDF");
+            btnOwn.ImageIndex = viewer1.Toolbar.Images.Images.Count;
             viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[1]);
-            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
-            t_h.Id = btnIdExportPdf;
-            viewer1.Toolbar.Tools.Add(t_h);
+            btnOwn.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            btnOwn.Id = btnIdExportPdf;
+            viewer1.Toolbar.Tools.Add(btnOwn);
             
             //add "save as xls" button
-            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
-            t_h.ToolTip = resources.GetString("EksportujXLS");
-            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            btnOwn = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwn.ToolTip = resources.GetString("EksportujXLS");
+            btnOwn.ImageIndex = viewer1.Toolbar.Images.Images.Count;
             viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[3]);
-            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
-            t_h.Id = btnIdExportXls;
-            viewer1.Toolbar.Tools.Add(t_h);
+            btnOwn.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            btnOwn.Id = btnIdExportXls;
+            viewer1.Toolbar.Tools.Add(btnOwn);
             
             //add "save as txt" button
-            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
-            t_h.ToolTip = resources.GetString("EksportujTXT");
-            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            btnOwn = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwn.ToolTip = resources.GetString("EksportujTXT");
+            btnOwn.ImageIndex = viewer1.Toolbar.Images.Images.Count;
             viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[4]);
-            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
-            t_h.Id = btnIdExportTxt;
-            viewer1.Toolbar.Tools.Add(t_h);
+            btnOwn.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            btnOwn.Id = btnIdExportTxt;
+            viewer1.Toolbar.Tools.Add(btnOwn);
             
             //add "save as rtf" button
-            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
-            t_h.ToolTip = resources.GetString("EksportujRTF");
-            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            btnOwn = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwn.ToolTip = resources.GetString("EksportujRTF");
+            btnOwn.ImageIndex = viewer1.Toolbar.Images.Images.Count;
             viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[6]);
-            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
-            t_h.Id = btnIdExportRtf;
-            viewer1.Toolbar.Tools.Add(t_h);
+            btnOwn.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            btnOwn.Id = btnIdExportRtf;
+            viewer1.Toolbar.Tools.Add(btnOwn);
             
             //add "send by mail" button
-            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
-            t_h.ToolTip = resources.GetString("Wyslijpoczta");
-            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            btnOwn = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwn.ToolTip = resources.GetString("Wyslijpoczta");
+            btnOwn.ImageIndex = viewer1.Toolbar.Images.Images.Count;
             viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[5]);
-            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
-            t_h.Id = btnIdExportMail;
-            viewer1.Toolbar.Tools.Add(t_h);
+            btnOwn.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            btnOwn.Id = btnIdExportMail;
+            viewer1.Toolbar.Tools.Add(btnOwn);
             
             //add "change page order" button
-            t_h = new DataDynamics.ActiveReports.Toolbar.Button();
-            t_h.ToolTip = resources.GetString("Zmienkolejnosc");
-            t_h.ImageIndex = viewer1.Toolbar.Images.Images.Count;
+            btnOwn = new DataDynamics.ActiveReports.Toolbar.Button();
+            btnOwn.ToolTip = resources.GetString("Zmienkolejnosc");
+            btnOwn.ImageIndex = viewer1.Toolbar.Images.Images.Count;
             viewer1.Toolbar.Images.Images.Add(m_toolbar_images.Images[2]);
-            t_h.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
-            t_h.Id = btnIdZmienKolejnosc;
-            viewer1.Toolbar.Tools.Add(t_h);
+            btnOwn.ButtonStyle = default(DataDynamics.ActiveReports.Toolbar.ButtonStyle);
+            btnOwn.Id = btnIdZmienKolejnosc;
+            viewer1.Toolbar.Tools.Add(btnOwn);
         }
 
         public void SetDocName(string doc_name)
         {
             // Chained assignment gives every save dialog and the mailed PDF the same base name.
-            m_saveFileDialogHtml.FileName = m_saveFileDialogExcell.FileName =
+            m_saveFileDialogHtml.FileName = m_saveFileDialogXls.FileName =
             m_saveFileDialogTXT.FileName = 
             m_saveFileDialogPdf.FileName = m_saveFileDialogRtf.FileName = 
             m_doc_name = doc_name;
@@ -258,7 +258,7 @@ namespace PriveZa
             this.m_saveFileDialogHtml = new System.Windows.Forms.SaveFileDialog();
             this.m_saveFileDialogPdf = new System.Windows.Forms.SaveFileDialog();
             this.m_saveFileDialogRtf = new System.Windows.Forms.SaveFileDialog();
-            this.m_saveFileDialogExcell = new System.Windows.Forms.SaveFileDialog();
+            this.m_saveFileDialogXls = new System.Windows.Forms.SaveFileDialog();
             this.m_saveFileDialogTXT = new System.Windows.Forms.SaveFileDialog();
 			AppSettingsReader appsettings = new AppSettingsReader();
 			try 
@@ -267,7 +267,7 @@ namespace PriveZa
 				m_saveFileDialogHtml.InitialDirectory = initial_dir;
 				m_saveFileDialogPdf.InitialDirectory = initial_dir;
 				m_saveFileDialogRtf.InitialDirectory = initial_dir;
-				m_saveFileDialogExcell.InitialDirectory = initial_dir;
+				m_saveFileDialogXls.InitialDirectory = initial_dir;
 				m_saveFileDialogTXT.InitialDirectory = initial_dir;
 			}
 			catch(Exception)
@@ -326,10 +326,10 @@ namespace PriveZa
             this.m_saveFileDialogRtf.DefaultExt = "rtf";
             this.m_saveFileDialogRtf.FileName = "raport";
             // 
-            // m_saveFileDialogExcell
+            // m_saveFileDialogXls
             // 
-            this.m_saveFileDialogExcell.DefaultExt = "xls";
-            this.m_saveFileDialogExcell.FileName = "raport";
+            this.m_saveFileDialogXls.DefaultExt = "xls";
+            this.m_saveFileDialogXls.FileName = "raport";
             // 
             // m_saveFileDialogTXT
             // 
@@ -341,7 +341,7 @@ namespace PriveZa
             this.Controls.Add(this.viewer1);
             this.Name = "frmViewerCtrl";
             resources.ApplyResources(this, "$this");
-            this.Load += new System.EventHandler(this.frmViewer_Load);
+            this.Load += new System.EventHandler(this.frmViewerCtrl_Load);
             
             this.ResumeLayout(false);
 		}
@@ -365,19 +365,19 @@ namespace PriveZa
         /// </summary>
         private void Print2()
         {
-            Page page = new Page();
-            SystemPrinter m_printer = new DataDynamics.ActiveReports.Interop.SystemPrinter();
-            m_printer.PrinterSettings.MinimumPage = 1;
-            m_printer.PrinterSettings.MaximumPage = viewer1.Document.Pages.Count;
+            Page page;
+            SystemPrinter printer = new DataDynamics.ActiveReports.Interop.SystemPrinter();
+            printer.PrinterSettings.MinimumPage = 1;
+            printer.PrinterSettings.MaximumPage = viewer1.Document.Pages.Count;
 
-            if( m_printer.PrintDialog() == DialogResult.OK ) 
+            if( printer.PrintDialog() == DialogResult.OK ) 
             {
                 int start_page = 1, end_page = viewer1.Document.Pages.Count;
-                switch (m_printer.PrinterSettings.PrintRange)
+                switch (printer.PrinterSettings.PrintRange)
                 {
                     case PrintRange.SomePages:
-                        start_page = m_printer.PrinterSettings.FromPage;
-                        end_page = m_printer.PrinterSettings.ToPage;
+                        start_page = printer.PrinterSettings.FromPage;
+                        end_page = printer.PrinterSettings.ToPage;
                         break;
                     case PrintRange.CurrentPage:
                         // CurrentPage counts from 0; the page numbers here count from 1, and the
@@ -385,23 +385,19 @@ namespace PriveZa
                         start_page = end_page = viewer1.ReportViewer.CurrentPage + 1;
                         break;
                 }
-                m_printer.StartJob("GALMETRA Okna" + (m_doc_name != null ? " <" + m_doc_name + ">" : ""));
+                printer.StartJob("GALMETRA Okna" + (m_doc_name != null ? " <" + m_doc_name + ">" : ""));
 
-                float width_adj = m_printer.PhysicalOffsetX / m_printer.Graphics.DpiX;
-                float height_adj = m_printer.PhysicalOffsetY / m_printer.Graphics.DpiY;
-
-                float max_page_width = page.Width;
                 for (int ipage = start_page - 1; ipage < end_page; ipage++)
                 {
-                    m_printer.StartPage();
+                    printer.StartPage();
                     page = viewer1.Document.Pages[ipage];
-                    m_printer.Graphics.PageUnit = GraphicsUnit.Pixel;
+                    printer.Graphics.PageUnit = GraphicsUnit.Pixel;
                     RectangleF clip = RectangleF.FromLTRB(0, 0, page.Width, page.Height);
-                    page.Draw(m_printer.Graphics, clip);
+                    page.Draw(printer.Graphics, clip);
 
-                    m_printer.EndPage();
+                    printer.EndPage();
                 }
-                m_printer.EndJob();
+                printer.EndJob();
             }
         }
 
@@ -497,11 +493,6 @@ namespace PriveZa
 						{
 							return; //printing in progress
 						}
-
-						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
-						{
-							return; //printing in progress
-						}
 						String temp_mail_path;
 						// The temporary PDF is named after the document; with no name set, it
 						// becomes a bare ".pdf" in the temp folder.
@@ -533,14 +524,14 @@ namespace PriveZa
 						{
 							return; //printing in progress
 						}
-						if (m_saveFileDialogExcell.ShowDialog(this) != DialogResult.OK)
+						if (m_saveFileDialogXls.ShowDialog(this) != DialogResult.OK)
 						{
 							return;
 						}
 						DataDynamics.ActiveReports.Export.Xls.XlsExport exportxls = new DataDynamics.ActiveReports.Export.Xls.XlsExport();
 						exportxls.FileFormat = DataDynamics.ActiveReports.Export.Xls.FileFormat.Excel8;
 						exportxls.UseCellMerging = true;
-						exportxls.Export(viewer1.Document, m_saveFileDialogExcell.FileName);
+						exportxls.Export(viewer1.Document, m_saveFileDialogXls.FileName);
 						break;
 					case btnIdExportTxt:
 						if (null != m_reporting_thread && m_reporting_thread.IsAlive)
@@ -597,7 +588,7 @@ namespace PriveZa
 			}
 		}
 
-		private void frmViewer_Load(object sender, System.EventArgs e)
+		private void frmViewerCtrl_Load(object sender, System.EventArgs e)
 		{
 			// The resource name depends on the region code; if no such resources exist, the
 			// caption and localization stay at their defaults.

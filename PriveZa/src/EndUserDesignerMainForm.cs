@@ -311,7 +311,7 @@ namespace PriveZa {
         /// </summary>
         internal void RenderOkna(ActiveReport rpt) {
             if (rpt != null && rpt.Sections != null && rpt.Sections.Count > 0)
-                foreach (Section section in (SectionCollection)rpt.Sections) {
+                foreach (Section section in rpt.Sections) {
                     if (section.Controls.Count > 0)
                         foreach(ARControl control in section.Controls)
                             if (m_report_runtime.IsWHOkno(control)) {
@@ -387,9 +387,9 @@ namespace PriveZa {
                 }
                 else {
                     if (e.Components[0] is DataDynamics.ActiveReports.RichTextBox) {
-                        DataDynamics.ActiveReports.RichTextBox ruf = (DataDynamics.ActiveReports.RichTextBox)e.Components[0];
-                        if (ruf != null)
-                            ruf.Tag = m_report_runtime.AddWHNotatkaInstance(new WHNotatka(ruf, arDesigner));
+                        DataDynamics.ActiveReports.RichTextBox rtb = (DataDynamics.ActiveReports.RichTextBox)e.Components[0];
+                        if (rtb != null)
+                            rtb.Tag = m_report_runtime.AddWHNotatkaInstance(new WHNotatka(rtb, arDesigner));
                     }
                 }
                 // The new control is selected and the grid refreshed, so its wrapper's properties
@@ -406,16 +406,16 @@ namespace PriveZa {
         private void designer_SelectionChanged() {
             if (!m_report_runtime.CanEditLocked) {
                 int count = arDesigner.Selection.Count;
-                bool retry = false;
+                bool cleared = false;
                 for (int i = count - 1; i >= 0; i--) {
                     foreach (ARControl v in m_locked_controls) {
                         if (v == arDesigner.Selection[i]) {
                             arDesigner.Selection.Clear();
-                            retry = true;
+                            cleared = true;
                             break;
                         }
                     }
-                    if (retry)
+                    if (cleared)
                         return;
                 }
             }
@@ -475,13 +475,13 @@ namespace PriveZa {
             ReportInfo info = new ReportInfo();
             info.Tag = report.UserData;
             try {
-                foreach (Section section in (SectionCollection)report.Sections)
+                foreach (Section section in report.Sections)
                     foreach (var c in section.Controls) {
                         ARControl control = c as ARControl;
                         if (m_report_runtime.IsWHOkno(control)) {
-                            WHOkno wH_Okno = m_report_runtime.GetWHOkno(control);
+                            WHOkno wh_okno = m_report_runtime.GetWHOkno(control);
                             ((Picture)control).Image = null;
-                            control.Tag = "WHOkno" + frmDesigner.SerializeObjectToString(wH_Okno);
+                            control.Tag = "WHOkno" + frmDesigner.SerializeObjectToString(wh_okno);
                         }
                         if (control.GetType().Equals(typeof(Picture))) {
                             if (control.Tag != null && control.Tag.GetType().Equals(typeof(string)) && ((string)control.Tag).StartsWith("reload=")) {
@@ -490,8 +490,8 @@ namespace PriveZa {
                         }
 
                         if (m_report_runtime.IsWHNotatka(control)) {
-                            WHNotatka wH_Notatka = m_report_runtime.GetWHNotatka(control);
-                            ((DataDynamics.ActiveReports.RichTextBox)control).Tag = "WHNotatka" + frmDesigner.SerializeObjectToString(wH_Notatka);
+                            WHNotatka wh_notatka = m_report_runtime.GetWHNotatka(control);
+                            control.Tag = "WHNotatka" + frmDesigner.SerializeObjectToString(wh_notatka);
                             ((DataDynamics.ActiveReports.RichTextBox)control).RTF = "";
                         }
                         if (control.GetType().Equals(typeof(SubReport))) {
@@ -719,13 +719,13 @@ namespace PriveZa {
             }
             arDesigner.ResumeLayout(true);
             m_report_runtime.m_main_report_path = "";
-            var pt = (CSubReports)tabPage1.Tag;
-            if (pt == null)
-                tabPage1.Tag = pt = new CSubReports();
+            var main_sub = (CSubReports)tabPage1.Tag;
+            if (main_sub == null)
+                tabPage1.Tag = main_sub = new CSubReports();
             // A null file name makes the next SaveReport ask where to save the main report.
-            pt.m_fileName = null;
-            pt.m_report = arDesigner.Report;
-            pt.m_dirty = false;
+            main_sub.m_fileName = null;
+            main_sub.m_report = arDesigner.Report;
+            main_sub.m_dirty = false;
             tabControl1.SelectedIndex = 0;
             // All tabs are removed and only the main tab is put back.
             tabControl1.Controls.Clear();

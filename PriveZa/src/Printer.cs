@@ -12,17 +12,17 @@ namespace PriveZa
 	[GuidAttribute("1017923B-F59E-3251-AC61-9049D124ABCD")]
     public class Printer : IPrinterInterface
 	{
-		internal PrintDocument s_print_doc;
-		internal bool s_print_doc_initialized;
+		internal PrintDocument m_print_document;
+		internal bool m_print_document_initialized;
 		private System.Drawing.Graphics m_dc_graphics;
 
 		public Printer()
 		{
-			if(s_print_doc == null)
+			if(m_print_document == null)
 			{
-				s_print_doc = new PrintDocument();
+				m_print_document = new PrintDocument();
 				// Margins are in hundredths of an inch, so 20 is 0.2 in.
-				s_print_doc.DefaultPageSettings.Margins = new Margins(20, 20, 20, 35);
+				m_print_document.DefaultPageSettings.Margins = new Margins(20, 20, 20, 35);
 			}
 		}
 
@@ -32,35 +32,35 @@ namespace PriveZa
 			{
 				// Hundredths of an inch times 2.54 gives tenths of a millimetre, truncated: 20
 				// becomes 50 (5.0 mm), 35 becomes 88.
-				return (int)(s_print_doc.DefaultPageSettings.Margins.Top*2.54);
+				return (int)(m_print_document.DefaultPageSettings.Margins.Top*2.54);
 			}
 		}
 		public int MarginBottom
 		{
 			get
 			{
-				return (int)(s_print_doc.DefaultPageSettings.Margins.Bottom*2.54);
+				return (int)(m_print_document.DefaultPageSettings.Margins.Bottom*2.54);
 			}
 		}
 		public int MarginLeft
 		{
 			get
 			{
-				return (int)(s_print_doc.DefaultPageSettings.Margins.Left*2.54);
+				return (int)(m_print_document.DefaultPageSettings.Margins.Left*2.54);
 			}
 		}
 		public int MarginRight
 		{
 			get
 			{
-				return (int)(s_print_doc.DefaultPageSettings.Margins.Right*2.54);
+				return (int)(m_print_document.DefaultPageSettings.Margins.Right*2.54);
 			}
 		}
 		public int GetDC()
 		{
 			// The handle is cast to int, so on a 64-bit process a handle above the int range would
 			// throw.
-			m_dc_graphics = s_print_doc.PrinterSettings.CreateMeasurementGraphics();
+			m_dc_graphics = m_print_document.PrinterSettings.CreateMeasurementGraphics();
 			return m_dc_graphics.GetHdc().ToInt32();
 		}
 		public void ReleaseDC(int dc)
@@ -71,37 +71,37 @@ namespace PriveZa
 		}
 		public void PrintSetup()
 		{
-			PageSetupDialog m_setupDialog = new PageSetupDialog();
-			m_setupDialog.Document = s_print_doc;
-			m_setupDialog.PrinterSettings = s_print_doc.PrinterSettings;
-			m_setupDialog.PageSettings = (PageSettings)s_print_doc.DefaultPageSettings.Clone();
+			PageSetupDialog setupDialog = new PageSetupDialog();
+			setupDialog.Document = m_print_document;
+			setupDialog.PrinterSettings = m_print_document.PrinterSettings;
+			setupDialog.PageSettings = (PageSettings)m_print_document.DefaultPageSettings.Clone();
 
 			// The margins are scaled by 2.54 before the dialog opens, on a copy of the page
 			// settings, so a cancelled dialog leaves the live margins as they were.
-			m_setupDialog.PageSettings.Margins.Left = (int)(m_setupDialog.PageSettings.Margins.Left*2.54);
-			m_setupDialog.PageSettings.Margins.Right = (int)(m_setupDialog.PageSettings.Margins.Right*2.54);
-			m_setupDialog.PageSettings.Margins.Top = (int)(m_setupDialog.PageSettings.Margins.Top*2.54);
-			m_setupDialog.PageSettings.Margins.Bottom = (int)(m_setupDialog.PageSettings.Margins.Bottom*2.54);
+			setupDialog.PageSettings.Margins.Left = (int)(setupDialog.PageSettings.Margins.Left*2.54);
+			setupDialog.PageSettings.Margins.Right = (int)(setupDialog.PageSettings.Margins.Right*2.54);
+			setupDialog.PageSettings.Margins.Top = (int)(setupDialog.PageSettings.Margins.Top*2.54);
+			setupDialog.PageSettings.Margins.Bottom = (int)(setupDialog.PageSettings.Margins.Bottom*2.54);
 
-			if(m_setupDialog.ShowDialog() == DialogResult.OK)
+			if(setupDialog.ShowDialog() == DialogResult.OK)
 			{
-				s_print_doc_initialized = true;
-				s_print_doc.PrinterSettings = m_setupDialog.PrinterSettings ;
-				s_print_doc.DefaultPageSettings = m_setupDialog.PageSettings ;
+				m_print_document_initialized = true;
+				m_print_document.PrinterSettings = setupDialog.PrinterSettings ;
+				m_print_document.DefaultPageSettings = setupDialog.PageSettings ;
 			}
 		}
 		public int PaperWidth
 		{
 			get
 			{
-				return s_print_doc.DefaultPageSettings.PaperSize.Width;
+				return m_print_document.DefaultPageSettings.PaperSize.Width;
 			}
 		}
 		public int PaperHeight
 		{
 			get
 			{
-				return s_print_doc.DefaultPageSettings.PaperSize.Height;
+				return m_print_document.DefaultPageSettings.PaperSize.Height;
 			}
 		}
 		public int GetDevNames 
@@ -110,18 +110,18 @@ namespace PriveZa
 			{
 				// Returns 0 until a page-setup dialog has been confirmed, so callers can tell
 				// default settings from chosen ones.
-				if(!s_print_doc_initialized)
+				if(!m_print_document_initialized)
 					return 0;
-				return s_print_doc.PrinterSettings.GetHdevnames().ToInt32();
+				return m_print_document.PrinterSettings.GetHdevnames().ToInt32();
 			}
 		}
 		public int GetDevMode 
 		{
 			get
 			{
-				if(!s_print_doc_initialized)
+				if(!m_print_document_initialized)
 					return 0;
-				return s_print_doc.PrinterSettings.GetHdevmode(s_print_doc.DefaultPageSettings).ToInt32();
+				return m_print_document.PrinterSettings.GetHdevmode(m_print_document.DefaultPageSettings).ToInt32();
 			}
 		}
 	}

@@ -24,6 +24,6 @@ namespace PriveZa
         {
             m_fileName = null;
         }
-        internal ActiveReport m_report { get { return _report != null ? _report : null; } set { _report = value; } }
+        internal ActiveReport m_report { get { return _report; } set { _report = value; } }
     }
 }

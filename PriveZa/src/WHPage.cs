@@ -24,7 +24,7 @@ namespace PriveZa
 		internal static float s_margRight;
 		internal static bool s_landscape;
 
-		public WHPage(object m_obj, Object m_obj2) : base ()
+		public WHPage(object emf, Object emf2) : base ()
 		{
 			try
 			{
@@ -36,7 +36,7 @@ namespace PriveZa
 				base.Margins.Right = s_margRight;
 				base.Margins.Bottom = s_margBottom;
 				base.Orientation = s_landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
-				if(m_obj != null)
+				if(emf != null)
 				{
 					float px = base.Width - Margins.Left - Margins.Right;
 						ODTransExt.s_mutex.WaitOne();
@@ -46,13 +46,13 @@ namespace PriveZa
 
 						// A byte array is read as serialized metafile data, and a nonzero int as a
 						// metafile handle; any other type, or zero, draws nothing.
-						if(m_obj.GetType().Equals(typeof(byte[])))
+						if(emf.GetType().Equals(typeof(byte[])))
 						{
-							meta = new Metafile(new MemoryStream((byte[])m_obj));
+							meta = new Metafile(new MemoryStream((byte[])emf));
 
-						}else if (m_obj.GetType().Equals(typeof(int)) && ((int)m_obj) != 0)
+						}else if (emf.GetType().Equals(typeof(int)) && ((int)emf) != 0)
 						{
-							meta = new Metafile(new IntPtr((int)m_obj), false);
+							meta = new Metafile(new IntPtr((int)emf), false);
 						}
 
 					if(meta != null)
@@ -61,15 +61,15 @@ namespace PriveZa
 						// margins.
 						base.DrawImage(meta, Margins.Left, Margins.Top, px, base.Height - Margins.Top - Margins.Bottom);
 
-						if(m_obj2 != null)
+						if(emf2 != null)
 						{
 							meta = null;
-							if(m_obj2.GetType().Equals(typeof(byte[])))
+							if(emf2.GetType().Equals(typeof(byte[])))
 							{
-								meta = new Metafile(new MemoryStream((byte[])m_obj2));
-							}else if(m_obj2.GetType().Equals(typeof(int)) && ((int)m_obj2) != 0)
+								meta = new Metafile(new MemoryStream((byte[])emf2));
+							}else if(emf2.GetType().Equals(typeof(int)) && ((int)emf2) != 0)
 							{
-								meta = new Metafile(new IntPtr((int)m_obj2), false);
+								meta = new Metafile(new IntPtr((int)emf2), false);
 							}
 							if(meta != null)
 							{

@@ -278,7 +278,7 @@ namespace PriveZa
 			{
 				if( m_textbox == null)
 				{
-					return new PointF((float)0.0,(float)0.0);
+					return PointF.Empty;
 				}
 				return m_textbox.Location;
 			}
@@ -301,7 +301,7 @@ namespace PriveZa
 			{
 				if( m_textbox == null)
 				{
-					return new SizeF((float)0.0,(float)0.0);
+					return SizeF.Empty;
 				}
 				return m_textbox.Size;
 			}
@@ -387,7 +387,7 @@ namespace PriveZa
 			object enumeration, 
 			Type destinationType) {
 	                
-			if( enumeration.GetType().Equals( (object)destinationType )) {
+			if( enumeration.GetType().Equals( destinationType )) {
 				return enumeration;
 			}
 			return defaultRelations[(int)enumeration];

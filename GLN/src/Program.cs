@@ -23,17 +23,17 @@ namespace GLN
                 return 2;
             }
 
-                // Assigned only inside the first try. Its catch returns, so this is always set
-                // when the licence check runs.
-                string strRegString;
+            // Assigned only inside the first try. Its catch returns, so this is always set
+            // when the licence check runs.
+            string strRegString;
 
             try
             {
 
                 WHOknaAutomation.CAutomationDocClass objGLN = new WHOknaAutomation.CAutomationDocClass();
                 // Uses SSPI, so the running account's Windows rights decide database access.
-                string strConnectionString = @"Provider=sqloledb.1;integrated security=SSPI;data source=" + args[0].ToString() + ";";
-                strConnectionString += "persist security info=False;initial catalog=" + args[1].ToString();
+                string strConnectionString = @"Provider=sqloledb.1;integrated security=SSPI;data source=" + args[0] + ";";
+                strConnectionString += "persist security info=False;initial catalog=" + args[1];
                 Console.WriteLine(strConnectionString);
                 objGLN.SetConnectionString(strConnectionString);
                 Console.WriteLine(objGLN.GetRegKey().ToString());

@@ -4,10 +4,10 @@ using System.Runtime.InteropServices;
 namespace PriveZa
 {
     /// <summary>
-    /// Dispatch-only interface (InterfaceType 2): callers bind through the DispId values, so each
+    /// Dispatch-only interface (InterfaceIsIDispatch): callers bind through the DispId values, so each
     /// must stay unchanged and unique.
     /// </summary>
-    [Guid("2730C7F5-116A-4BAA-ABBD-C20B4FBF53F7"), TypeLibType((short)4096), InterfaceType((short)2)]
+    [Guid("2730C7F5-116A-4BAA-ABBD-C20B4FBF53F7"), TypeLibType(TypeLibTypeFlags.FDispatchable), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWHOknaPrintSupport
     {
         [DispId(15)]

@@ -38,7 +38,7 @@ namespace PriveZa
     [PokazujAttr()]
     [System.ComponentModel.TypeConverter("System.ComponentModel.StringConverter")]
     public Object Tag;
-    public enum ERenderContext : int
+    public enum ERenderContext
     {
       eDesigner = 0,
       eViewer = 1
@@ -257,7 +257,7 @@ namespace PriveZa
             case ERodzajWym.eBrakWym: break;
             default: break;
           }
-          Rectangle bounds  =new Rectangle(0,0,0,0);
+          Rectangle bounds  =Rectangle.Empty;
           stream = new System.IO.MemoryStream();
           if (m_fake == null)
           {
@@ -590,7 +590,7 @@ namespace PriveZa
     {
       // Position and size belong to the parent control. Without one, the getters return zero and
       // the setters do nothing.
-      get { DataDynamics.ActiveReports.Picture parent = m_parent != null && m_parent.IsAlive ? (DataDynamics.ActiveReports.Picture)m_parent.Target : null; return (parent != null) ? parent.Location : new PointF(0, 0); }
+      get { DataDynamics.ActiveReports.Picture parent = m_parent != null && m_parent.IsAlive ? (DataDynamics.ActiveReports.Picture)m_parent.Target : null; return (parent != null) ? parent.Location : PointF.Empty; }
       set { DataDynamics.ActiveReports.Picture parent = m_parent != null && m_parent.IsAlive ? (DataDynamics.ActiveReports.Picture)m_parent.Target : null; if (parent != null) parent.Location = value; }
     }
 
@@ -599,7 +599,7 @@ namespace PriveZa
     [PokazujAttr()]
     virtual public SizeF Size
     {
-      get { DataDynamics.ActiveReports.Picture parent = m_parent != null && m_parent.IsAlive ? (DataDynamics.ActiveReports.Picture)m_parent.Target : null; return (parent != null) ? parent.Size : new SizeF(0, 0); }
+      get { DataDynamics.ActiveReports.Picture parent = m_parent != null && m_parent.IsAlive ? (DataDynamics.ActiveReports.Picture)m_parent.Target : null; return (parent != null) ? parent.Size : SizeF.Empty; }
       set { DataDynamics.ActiveReports.Picture parent = m_parent != null && m_parent.IsAlive ? (DataDynamics.ActiveReports.Picture)m_parent.Target : null; if (parent != null) parent.Size = value; }
     }
 

@@ -301,6 +301,12 @@ namespace DataDynamics.ActiveReports.Interop
                 e.HasMorePages = index < m_pages.Count;
             };
             if (m_pages.Count > 0) m_document.Print();
+            // The job's graphics and pages are released here: left to the finalizer, a page could
+            // be freed before the graphics that draws on it, which crashes libgdiplus.
+            Graphics.Dispose();
+            Graphics = null;
+            foreach (Bitmap page in m_pages) page.Dispose();
+            m_pages.Clear();
         }
     }
 }

@@ -165,5 +165,25 @@ namespace Tests
             Assert.Equal(new System.Drawing.SizeF(3f, 0.25f), okno.Size);
             Assert.Equal("1.5, 2", System.ComponentModel.TypeDescriptor.GetProperties(okno)["Location"].Converter.ConvertToInvariantString(okno.Location));
         }
+
+        class SameHashWindow : WHOkno
+        {
+            public SameHashWindow() : base(new Picture(), null) { }
+            public override int GetHashCode() { return 1; }
+        }
+
+        /// <summary>Mono gives a new object the hash code of a collected one, so two windows can share it.</summary>
+        [Fact]
+        public void WindowsSharingAHashCodeKeepTheirOwnTags()
+        {
+            frmDesigner designer = NewDesigner();
+            MethodInfo add = typeof(frmDesigner).GetMethod("AddWHOknoInstance", BindingFlags.Instance | BindingFlags.NonPublic);
+            var first = new SameHashWindow();
+            var second = new SameHashWindow();
+            var a = new Picture { Tag = add.Invoke(designer, new object[] { first }) };
+            var b = new Picture { Tag = add.Invoke(designer, new object[] { second }) };
+            Assert.Same(first, Wrapper(designer, "GetWHOkno", a));
+            Assert.Same(second, Wrapper(designer, "GetWHOkno", b));
+        }
     }
 }

@@ -191,6 +191,9 @@ namespace PriveZa
         {
             if (o == null) return "";
             String n = o.GetHashCode().ToString();
+            // Mono hands a new object the hash code of one that lived at its address before, so
+            // two live objects can share it: the key is made unique.
+            while (m_whokna_objects.ContainsKey(n)) n += "+";
             m_whokna_objects.Add(n, o);
             return "#WHOknoInst" + n;
         }
@@ -208,6 +211,8 @@ namespace PriveZa
         {
             if (o == null) return "";
             String n = o.GetHashCode().ToString();
+            // The key is made unique, as in AddWHOknoInstance.
+            while (m_whnotatka_objects.ContainsKey(n)) n += "+";
             m_whnotatka_objects.Add(n, o);
             return "#WHNotatkaInst" + n;
         }

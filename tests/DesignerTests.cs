@@ -95,12 +95,13 @@ namespace Tests
             Directory.CreateDirectory(dir);
             Directory.CreateDirectory(subDir);
             string sub = Rpx(subDir, "sub.rpx", "<Section Type=\"Detail\" Name=\"SubDetail\" Height=\"0.25\">" + Field("Nr", "Nr") + "</Section>");
-            string main = Rpx(dir, "main.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.6\">" + Field("Nazwa", "Nazwa")
+            string main = Rpx(dir, "main.rpx", "<Section Type=\"Detail\" Name=\"Detail\" Height=\"0.9\">" + Field("Nazwa", "Nazwa")
                 + "<Control Type=\"AR.SubReport\" Name=\"Sub1\" Left=\"0\" Top=\"0.3\" Width=\"3\" Height=\"0.25\" ReportName=\"" + sub + "\" />"
-                + "<Control Type=\"AR.Picture\" Name=\"Okno1\" Left=\"4\" Top=\"0\" Width=\"1\" Height=\"0.5\" Tag=\"WHOkno\" /></Section>",
+                + "<Control Type=\"AR.Picture\" Name=\"Okno1\" Left=\"4\" Top=\"0\" Width=\"1\" Height=\"0.5\" Tag=\"WHOkno\" />"
+                + Field("Obrazek", "Obrazek", 0.6f) + "</Section>",
                 XmlSource(XmlData(dir, "<R Nazwa=\"Okno uchylne\" Obrazek=\"A-100\" />")));
             string[] tabs = null, previewed = null;
-            int pictures = 0;
+            int pictures = 0, ink = 0;
             frmDesigner designer = NewDesigner();
             Show(designer, new Ui()
                 .Step(() => MenuClick("Open...")).Path(main)
@@ -111,6 +112,12 @@ namespace Tests
                     var doc = Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>().Document;
                     previewed = Texts(doc).ToArray();
                     pictures = doc.Pages[0].CanvasItems.OfType<DataDynamics.ActiveReports.Document.DrawImageItem>().Count();
+                    // The text laid out after the window is drawn on the shown page (96 dots per inch).
+                    var shown = (System.Drawing.Bitmap)Ui.All(Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>()).OfType<PictureBox>().First().Image;
+                    var r = doc.Pages[0].CanvasItems.OfType<DataDynamics.ActiveReports.Document.DrawText2>().First(t => t.Text == "A-100").Bounds;
+                    for (int x = (int)(r.Left * 96); x < (int)(r.Right * 96); x++)
+                        for (int y = (int)(r.Top * 96); y < (int)(r.Bottom * 96); y++)
+                            if (shown.GetPixel(x, y).GetBrightness() < 0.5f) ink++;
                     Application.OpenForms.Cast<Form>().First(f => f is frmViewer).Close();
                 })
                 .Step(() => Assert.True(designer.SaveReport())));
@@ -118,6 +125,7 @@ namespace Tests
             Assert.Contains("Okno uchylne", previewed);
             // The window drawn for the preview is its picture's image.
             Assert.Equal(1, pictures);
+            Assert.True(ink > 0);
             Assert.Contains("ReportName=\"" + sub + "\"", File.ReadAllText(main));
             Assert.True(NewDesigner().LoadReport(main));
         }

@@ -1,7 +1,9 @@
 // Stand-in for the ActiveReports 6 report engine: the run's output (DataDynamics.ActiveReports.Document).
 // A document is a list of pages; a page holds canvas items (text with its bounds, images) in
 // inches. Save writes the pages as XML (gzip with SaveOptions.Compress) that Load reads back;
-// Page.Draw draws the items; Print sends the pages to a printer through System.Drawing.Printing.
+// Page.Draw draws the items, leaving out an image with no width or height (a metafile recorded
+// empty here): after libgdiplus plays one, its Graphics draws nothing more. Print sends the
+// pages to a printer through System.Drawing.Printing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -139,7 +141,10 @@ namespace DataDynamics.ActiveReports.Document
         public Image Image { get; set; }
         public DrawImageItem(Image image, RectangleF bounds) { Image = image; Bounds = bounds; }
 
-        internal override void Draw(Graphics g, Func<RectangleF, RectangleF> map, float scale, bool atPoint) { g.DrawImage(Image, map(Bounds)); }
+        internal override void Draw(Graphics g, Func<RectangleF, RectangleF> map, float scale, bool atPoint)
+        {
+            if (Image.Width > 0 && Image.Height > 0) g.DrawImage(Image, map(Bounds));
+        }
 
         internal override void Write(XmlWriter w)
         {

@@ -109,11 +109,12 @@ namespace Tests
                 .Step(() => Ui.Click("Preview"))
                 .Step(() =>
                 {
-                    var doc = Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>().Document;
+                    var viewer = Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>();
+                    var doc = viewer.Document;
                     previewed = Texts(doc).ToArray();
                     pictures = doc.Pages[0].CanvasItems.OfType<DataDynamics.ActiveReports.Document.DrawImageItem>().Count();
                     // The text laid out after the window is drawn on the shown page (96 dots per inch).
-                    var shown = (System.Drawing.Bitmap)Ui.All(Ui.Find<DataDynamics.ActiveReports.Viewer.Viewer>()).OfType<PictureBox>().First().Image;
+                    var shown = (System.Drawing.Bitmap)Ui.All(viewer).OfType<PictureBox>().First().Image;
                     var r = doc.Pages[0].CanvasItems.OfType<DataDynamics.ActiveReports.Document.DrawText2>().First(t => t.Text == "A-100").Bounds;
                     for (int x = (int)(r.Left * 96); x < (int)(r.Right * 96); x++)
                         for (int y = (int)(r.Top * 96); y < (int)(r.Bottom * 96); y++)
